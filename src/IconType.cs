@@ -1,0 +1,12 @@
+namespace EvnoVel
+{
+    /// <summary>
+    /// Icon shown with a message box.
+    /// </summary>
+    public enum IconType
+    {
+        Icon_Info,
+        Icon_Error,
+        Icon_Warning
+    }
+}
