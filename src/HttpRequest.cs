@@ -91,7 +91,7 @@ namespace EvnoVel
             return uri == null ? string.Empty : uri.Scheme + Uri.SchemeDelimiter + uri.Authority + uri.AbsolutePath;
         }
 
-        public string Request(string url, string postData)
+        public string Request(string url, string postData = null)
         {
             try
             {

@@ -428,7 +428,7 @@ namespace EvnoVel
 				{
 					address2 = AIFOManager.GetAttribute(UserKey.Address);
 				}
-				bool success = httpRequest.InitializeMicrosoftOutlookExtension(AIFOManager.GetAttribute(ConfigKey.UseSSL) + address2 + Constant.InitializeMicrosoftOutlookExtensionUrl);
+				LoginInfo success = httpRequest.InitializeMicrosoftOutlookExtension(AIFOManager.GetAttribute(ConfigKey.UseSSL) + address2 + Constant.InitializeMicrosoftOutlookExtensionUrl);
 				AIFOManager.SetUserInfo(success);
 
 				CloseSingleSignOnBrowser();

@@ -329,7 +329,7 @@ namespace EvnoVel
             // Any other IconType shows nothing.
             if (iconType == IconType.Icon_Error)
                 MessageBox.Show(message, Constant.AifoMsgTitle, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-            else if (iconType == IconType.Icon_Information)
+            else if (iconType == IconType.Icon_Info)
                 MessageBox.Show(message, Constant.AifoMsgTitle, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             else if (iconType == IconType.Icon_Warning)
                 MessageBox.Show(message, Constant.AifoMsgTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -344,7 +344,7 @@ namespace EvnoVel
         {
             if (iconType == IconType.Icon_Error)
                 MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-            else if (iconType == IconType.Icon_Information)
+            else if (iconType == IconType.Icon_Info)
                 MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             else if (iconType == IconType.Icon_Warning)
                 MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
