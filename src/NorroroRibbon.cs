@@ -14,7 +14,8 @@ namespace EvnoVel
     /// The Norroro tab on Outlook's ribbon: one button per menu of the config, plus Send to
     /// Norroro, Options, About and Norroro Online. Office builds the tab from GetCustomUI and then
     /// calls the callbacks it names (Ribbon_Load, OnAction, GetEnabled, GetLabel, GetImage), so
-    /// they must stay public and keep their names. A callback never throws; failures are logged.
+    /// they must stay public and keep their names. A callback never throws: a failed action is
+    /// logged and reported to the user, a failed query only logged (Office queries often).
     /// </summary>
     [ComVisible(true)]
     public class NorroroRibbon : IRibbonExtensibility, IToolbar
@@ -147,7 +148,7 @@ namespace EvnoVel
             }
             catch (Exception ex)
             {
-                _logger.ExceptionLog(ex);
+                _logger.ErrorLog(ex);
                 return false;
             }
         }
@@ -179,7 +180,7 @@ namespace EvnoVel
             }
             catch (Exception ex)
             {
-                _logger.ExceptionLog(ex);
+                _logger.ErrorLog(ex);
                 return string.Empty;
             }
         }
@@ -218,7 +219,7 @@ namespace EvnoVel
             }
             catch (Exception ex)
             {
-                _logger.ExceptionLog(ex);
+                _logger.ErrorLog(ex);
                 return null;
             }
         }
@@ -463,7 +464,7 @@ namespace EvnoVel
                 }
                 catch (Exception ex)
                 {
-                    _logger.ExceptionLog(ex);
+                    _logger.ErrorLog(ex);
                     AIFOManager.StopProgressRun();
                 }
                 finally

@@ -71,7 +71,7 @@ namespace EvnoVel
             }
             catch (Exception ex)
             {
-                _logger.ExceptionLog(ex);
+                _logger.ErrorLog(ex);
             }
         }
 
@@ -116,7 +116,7 @@ namespace EvnoVel
             catch (Exception ex)
             {
                 _logger.ExtendLog("LoadContactsCalendarItemsInBackground Exception.");
-                _logger.ExceptionLog(ex);
+                _logger.ErrorLog(ex);
             }
         }
 

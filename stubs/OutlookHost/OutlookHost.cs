@@ -4,8 +4,8 @@
 // asks it for its ribbon object and the Explorer's ribbon XML, shows one button per ribbon control
 // and calls the callbacks that XML names (onLoad, onAction, getEnabled, getLabel, getImage) by
 // reflection, again for every control after IRibbonUI.Invalidate. It lists each folder's items; the
-// items selected in the shown folder are the Explorer's Selection. On close it raises Shutdown and
-// quits the Application, which saves the store.
+// items selected in the shown folder are the Explorer's Selection. On close (the window's close box
+// or File > Exit) it raises Shutdown and quits the Application, which saves the store.
 //
 // Usage: mono OutlookHost.exe <store.xml>
 using System;
