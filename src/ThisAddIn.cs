@@ -98,25 +98,33 @@ namespace EvnoVel
                     return;
                 }
 
-                if (AIFOManager.GetBoolAttribute(ConfigKey.CalRefresh) && AIFOManager.GetBoolAttribute(ConfigKey.CalRefreshLoad))
-                {
-                    _logger.ExtendLog("Get calendar items on load.");
-                    DateTime now = DateTime.Now;
-                    GetDataRequestType = Constant.RequestSystem;
-                    AIFOManager.ImportCalendarItems(AIFOManager.CalendarItemUrl, Utils.GetCalendarImportStartDate(now), Utils.GetCalendarImportEndDate(now));
-                }
-
-                if (AIFOManager.GetBoolAttribute(ConfigKey.ConRefresh) && AIFOManager.GetBoolAttribute(ConfigKey.ConRefreshLoad))
-                {
-                    _logger.ExtendLog("Get contacts on load.");
-                    GetDataRequestType = Constant.RequestSystem;
-                    AIFOManager.ImportContacts(AIFOManager.ContactUrl, false, AIFOManager.GetBoolAttribute(ConfigKey.ConAcctOwn));
-                }
+                RunImports(ConfigKey.CalRefreshLoad, ConfigKey.ConRefreshLoad);
             }
             catch (Exception ex)
             {
                 _logger.ExtendLog("LoadContactsCalendarItemsInBackground Exception.");
                 _logger.ErrorLog(ex);
+            }
+        }
+
+        /// <summary>
+        /// The calendar and contact gets that the given settings ask for, as system requests.
+        /// </summary>
+        private static void RunImports(ConfigKey calendarWhen, ConfigKey contactsWhen)
+        {
+            if (AIFOManager.GetBoolAttribute(ConfigKey.CalRefresh) && AIFOManager.GetBoolAttribute(calendarWhen))
+            {
+                _logger.ExtendLog("Get calendar items: " + calendarWhen);
+                DateTime now = DateTime.Now;
+                GetDataRequestType = Constant.RequestSystem;
+                AIFOManager.ImportCalendarItems(AIFOManager.CalendarItemUrl, Utils.GetCalendarImportStartDate(now), Utils.GetCalendarImportEndDate(now));
+            }
+
+            if (AIFOManager.GetBoolAttribute(ConfigKey.ConRefresh) && AIFOManager.GetBoolAttribute(contactsWhen))
+            {
+                _logger.ExtendLog("Get contacts: " + contactsWhen);
+                GetDataRequestType = Constant.RequestSystem;
+                AIFOManager.ImportContacts(AIFOManager.ContactUrl, false, AIFOManager.GetBoolAttribute(ConfigKey.ConAcctOwn));
             }
         }
 
@@ -169,20 +177,7 @@ namespace EvnoVel
                 {
                     ManualGetItem = false;
 
-                    if (AIFOManager.GetBoolAttribute(ConfigKey.CalRefresh) && AIFOManager.GetBoolAttribute(ConfigKey.CalRefreshExit))
-                    {
-                        _logger.ExtendLog("Get calendar items on exit.");
-                        DateTime now = DateTime.Now;
-                        GetDataRequestType = Constant.RequestSystem;
-                        AIFOManager.ImportCalendarItems(AIFOManager.CalendarItemUrl, Utils.GetCalendarImportStartDate(now), Utils.GetCalendarImportEndDate(now));
-                    }
-
-                    if (AIFOManager.GetBoolAttribute(ConfigKey.ConRefresh) && AIFOManager.GetBoolAttribute(ConfigKey.ConRefreshExit))
-                    {
-                        _logger.ExtendLog("Get contacts on exit.");
-                        GetDataRequestType = Constant.RequestSystem;
-                        AIFOManager.ImportContacts(AIFOManager.ContactUrl, false, AIFOManager.GetBoolAttribute(ConfigKey.ConAcctOwn));
-                    }
+                    RunImports(ConfigKey.CalRefreshExit, ConfigKey.ConRefreshExit);
                 }
             }
             catch (Exception ex)

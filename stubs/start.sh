@@ -95,19 +95,17 @@ start_server() {
         --data "$RUN/norroro_data.json" --outbox "$RUN/norroro_outbox.txt" \
         >/dev/null 2>>"$RUN/norroro_server.log" &
     echo $! > "$RUN/norroro_server.pid"
+    # The browser stand-in runs on Mono, so a fetch through it proves Mono trusts the certificate.
     for _ in $(seq 50); do
-        if curl -sf --cacert "$RUN/cert.pem" -o /dev/null https://localhost/Online.aspx; then
-            break
+        if mono "$CHROME" --app="https://localhost/Online.aspx" >/dev/null 2>&1; then
+            return 0
         fi
         sleep 0.2
     done
-    # The browser stand-in runs on Mono, so a fetch through it proves Mono trusts the certificate.
-    if ! mono "$CHROME" --app="https://localhost/Online.aspx" >/dev/null; then
-        echo "start.sh: the service does not answer, or Mono does not trust its certificate" >&2
-        echo "          (see $RUN/norroro_server.log)" >&2
-        stop_server
-        exit 1
-    fi
+    echo "start.sh: the service does not answer, or Mono does not trust its certificate" >&2
+    echo "          (see $RUN/norroro_server.log)" >&2
+    stop_server
+    exit 1
 }
 
 register_browser() {
