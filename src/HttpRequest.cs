@@ -118,7 +118,12 @@ namespace EvnoVel
             {
                 Console.WriteLine(ex.ToString());
                 // Any failure, including HTTP error statuses that GetResponse throws as
-                // WebException, is reported to the caller as null.
+                // WebException, is reported to the caller as null, with the status kept.
+                var errorResponse = (ex as WebException)?.Response as HttpWebResponse;
+                if (errorResponse != null)
+                {
+                    StatusCode = errorResponse.StatusCode;
+                }
                 return null;
             }
         }

@@ -152,9 +152,9 @@ namespace EvnoVel
 
                 LoadContactsCalendarItemsInBackground();
 
-                // The timer runs only for a saved login; a login made later in Options starts it
-                // when Options is saved.
-                if (AIFOManager.IsRegistry &&
+                // The timer runs only for a saved login that signed in; a login made later in
+                // Options starts it when Options is saved.
+                if (AIFOManager.IsRegistry && !AIFOManager.IsAddInDisabled &&
                     AIFOManager.GetBoolAttribute(ConfigKey.CalRefresh) &&
                     AIFOManager.GetBoolAttribute(ConfigKey.CalRefInterval))
                 {

@@ -324,7 +324,7 @@ namespace EvnoVel
                     string tempValue = node.GetAttribute(key);
                     // Null or empty values skip cleaning, and WriteElementString writes them as
                     // empty elements.
-                    string validValue = string.IsNullOrEmpty(tempValue) ? tempValue : System.Security.SecurityElement.Escape(Regex.Replace(tempValue, @"[\u0000-\u0008,\u000B,\u000C,\u000E-\u001F]", string.Empty));
+                    string validValue = string.IsNullOrEmpty(tempValue) ? tempValue : System.Security.SecurityElement.Escape(Regex.Replace(tempValue, @"[\u0000-\u0008\u000B\u000C\u000E-\u001F]", string.Empty));
                     writer.WriteElementString(key, validValue);
                 }
             }

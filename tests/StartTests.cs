@@ -1,9 +1,11 @@
 using System.Linq;
+using System.Reflection;
 using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace EvnoVel.Tests
 {
+    /// <summary>Job 1: the add-in's start.</summary>
     public class StartTests
     {
         [Fact]
@@ -16,7 +18,7 @@ namespace EvnoVel.Tests
             {
                 addIn.Start();
 
-                Assert.Contains("FrmOption", dialogs.Shown);
+                Assert.Equal(new[] { "FrmOption" }, dialogs.Shown);
                 Assert.False(addIn.IsEnabled("mnuHome"));
                 Assert.True(addIn.IsEnabled("btnOptions"));
             }
@@ -34,8 +36,58 @@ namespace EvnoVel.Tests
                 {
                     addIn.Start();
 
+                    Assert.Empty(dialogs.Shown);
                     Assert.True(addIn.IsEnabled("mnuHome"));
                     Assert.Contains(addIn.Items<Outlook.ContactItem>(Outlook.OlDefaultFolders.olFolderContacts), c => AddIn.NorroroId(c) == "101");
+                    Assert.Contains(addIn.Items<Outlook.AppointmentItem>(Outlook.OlDefaultFolders.olFolderCalendar), a => AddIn.NorroroId(a) == "201");
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("locked@norroro.example", "Secret1!", nameof(MessageResource.AccountLocked))]
+        [InlineData("expired@norroro.example", "Secret1!", nameof(MessageResource.PasswordChangeRequired))]
+        [InlineData("nomodule@norroro.example", "Secret1!", nameof(MessageResource.NoLicensed))]
+        [InlineData("busy@norroro.example", "Secret1!", nameof(MessageResource.HasTooManySessions))]
+        [InlineData("tester@norroro.example", "Changed1!", nameof(MessageResource.LoginInforNotBeVerified))]
+        public void StartWithARefusedSavedLoginSaysWhyAndStaysDisabled(string user, string password, string message)
+        {
+            AddIn.ResetMachine();
+            using (var service = new Service())
+            using (var dialogs = new Dialogs())
+            {
+                AddIn.SaveLogin(user, password, "ConRefreshLoad", "1");
+                using (var addIn = new AddIn())
+                {
+                    addIn.Start();
+
+                    Assert.Equal(Ui.Text(message), dialogs.Shown.First());
+                    Assert.False(addIn.IsEnabled("mnuHome"));
+                    Assert.DoesNotContain(addIn.Items<Outlook.ContactItem>(Outlook.OlDefaultFolders.olFolderContacts), c => AddIn.NorroroId(c) != null);
+                }
+            }
+        }
+
+        [Fact]
+        public void StartWithIntervalRefreshRunsTheCalendarTimer()
+        {
+            const string lastImport = "2000-01-01T00:00:00";
+            AddIn.ResetMachine();
+            using (var service = new Service())
+            using (var dialogs = new Dialogs())
+            {
+                AddIn.SaveLogin("tester@norroro.example", "Secret1!", "CalRefInterval", "1", "CalUpdateInterval", "2", "CalUpdateUnit", "1", "CalLastImportDate", lastImport);
+                using (var addIn = new AddIn())
+                {
+                    addIn.Start();
+                    Assert.Equal(2 * 3600 * 1000, AIFOManager.TimerInterval);
+
+                    // The next import is long due; let the timer Startup made tick now rather than in two hours.
+                    object timer = typeof(AIFOManager).GetField("_calRefreshTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    var clock = (System.Timers.Timer)timer.GetType().GetField("myTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(timer);
+                    clock.Interval = 100;
+                    Wait.Until(() => AIFOManager.GetAttribute(ConfigKey.CalLastImportDate) != lastImport && !AIFOManager.IsItemProcess);
+
                     Assert.Contains(addIn.Items<Outlook.AppointmentItem>(Outlook.OlDefaultFolders.olFolderCalendar), a => AddIn.NorroroId(a) == "201");
                 }
             }

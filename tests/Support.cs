@@ -203,10 +203,19 @@ namespace EvnoVel.Tests
     {
         private const string RootKey = @"Software\Norroro\MS Outlook Extension";
 
-        public AddIn()
+        public AddIn() : this(null)
+        {
+        }
+
+        /// <summary>The same, on a copy of the sample store changed first by editStore (its XML in, XML out).</summary>
+        public AddIn(Func<string, string> editStore)
         {
             StorePath = Path.Combine(Paths.NewTempFolder(), "store.xml");
             File.Copy(Path.Combine(Paths.Stubs, "sample-store.xml"), StorePath);
+            if (editStore != null)
+            {
+                File.WriteAllText(StorePath, editStore(File.ReadAllText(StorePath)));
+            }
             Outlook = new Outlook.Application(StorePath);
             Instance = new ThisAddIn { Application = Outlook };
         }
@@ -227,9 +236,33 @@ namespace EvnoVel.Tests
             BrowserFactory.Reset();
             HttpRequest.CookieContainer = null;
             AIFOManager.IsAddInDisabled = true;
+            // The add-in reuses an undisposed Options form, and a visible one cannot be shown
+            // modally at start.
+            if (AIFOManager._formOption != null)
+            {
+                AIFOManager._formOption.Dispose();
+                AIFOManager._formOption = null;
+            }
             AIFOManager.IsRegistry = false;
             ThisAddIn.ManualGetItem = false;
             ThisAddIn.GetDataRequestType = string.Empty;
+        }
+
+        /// <summary>
+        /// As ResetMachine, with Internet Explorer as the default browser, registered as the start
+        /// command's --ie does (its open command and its version).
+        /// </summary>
+        public static void ResetMachineWithInternetExplorer()
+        {
+            ResetMachine("IE.HTTP");
+            using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"IE.HTTP\shell\open\command"))
+            {
+                key.SetValue(null, "\"C:\\Program Files\\Internet Explorer\\iexplore.exe\" %1");
+            }
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Internet Explorer"))
+            {
+                key.SetValue("svcVersion", "11.0");
+            }
         }
 
         /// <summary>
