@@ -109,25 +109,20 @@ namespace EvnoVel.Tests
         [Fact]
         public void GetCalendarReplacesWhatTheLastGetPutThere()
         {
-            AddIn.ResetMachine();
-            using (var service = new Service())
-            using (var dialogs = new Dialogs())
+            using (var signedIn = new SignedIn())
             {
-                AddIn.SaveLogin(Tester);
-                using (var addIn = new AddIn())
-                {
-                    addIn.Start();
-                    ManualGet(addIn, "mnuGetCalendar");
-                    ManualGet(addIn, "mnuGetCalendar");
+                var addIn = signedIn.AddIn;
+                var dialogs = signedIn.Dialogs;
+                ManualGet(addIn, "mnuGetCalendar");
+                ManualGet(addIn, "mnuGetCalendar");
 
-                    Assert.Empty(dialogs.Shown);
-                    List<Outlook.AppointmentItem> items = addIn.Items<Outlook.AppointmentItem>(Calendar).ToList();
-                    Assert.Equal("201,202,203", NorroroIds(items));
-                    Outlook.AppointmentItem call = items.Single(a => AddIn.NorroroId(a) == "202");
-                    Assert.Equal("Server maintenance at Example Ltd", call.Subject);
-                    Assert.Equal(DateTime.Today.AddDays(2).AddHours(13), call.Start);
-                    Assert.Equal(3, items.Count(a => AddIn.NorroroId(a) == null));
-                }
+                Assert.Empty(dialogs.Shown);
+                List<Outlook.AppointmentItem> items = addIn.Items<Outlook.AppointmentItem>(Calendar).ToList();
+                Assert.Equal("201,202,203", NorroroIds(items));
+                Outlook.AppointmentItem call = items.Single(a => AddIn.NorroroId(a) == "202");
+                Assert.Equal("Server maintenance at Example Ltd", call.Subject);
+                Assert.Equal(DateTime.Today.AddDays(2).AddHours(13), call.Start);
+                Assert.Equal(3, items.Count(a => AddIn.NorroroId(a) == null));
             }
         }
 

@@ -158,95 +158,79 @@ namespace EvnoVel.Tests
         [Fact]
         public void ResetLoginLeavesSingleSignOnForThePasswordSteps()
         {
-            AddIn.ResetMachine();
-            using (var service = new Service())
-            using (var dialogs = new Dialogs())
+            using (var signedIn = new SignedIn())
             {
-                AddIn.SaveLogin(Tester);
-                using (var addIn = new AddIn())
-                {
-                    addIn.Start();
-                    AIFOManager.SetAttribute(UserKey.UsesSSO, true);
-                    FrmOption form = Ui.OpenOptions(addIn);
-                    Ui.Get<TabControl>(form, "tabControl1").SelectedIndex = 3;
-                    Assert.True(Ui.Get<Panel>(form, "panelReset").Visible);
+                var addIn = signedIn.AddIn;
+                var dialogs = signedIn.Dialogs;
+                AIFOManager.SetAttribute(UserKey.UsesSSO, true);
+                FrmOption form = Ui.OpenOptions(addIn);
+                Ui.Get<TabControl>(form, "tabControl1").SelectedIndex = 3;
+                Assert.True(Ui.Get<Panel>(form, "panelReset").Visible);
 
-                    Ui.Press(form, "ButtonResetLogin_Click");
-                    Ui.Type(form, "txtPassword", "");
-                    Ui.Press(form, "CmdOK_Click");
+                Ui.Press(form, "ButtonResetLogin_Click");
+                Ui.Type(form, "txtPassword", "");
+                Ui.Press(form, "CmdOK_Click");
 
-                    Assert.True(Ui.Get<Panel>(form, "panelPassword").Visible);
-                    Assert.Equal(new[] { MessageResource.LoginParamBlank }, dialogs.Shown);
-                }
+                Assert.True(Ui.Get<Panel>(form, "panelPassword").Visible);
+                Assert.Equal(new[] { MessageResource.LoginParamBlank }, dialogs.Shown);
             }
         }
 
         [Fact]
         public void OkChecksAndSavesTheCalendarContactAndAdvancedSettings()
         {
-            AddIn.ResetMachine();
-            using (var service = new Service())
-            using (var dialogs = new Dialogs())
+            using (var signedIn = new SignedIn())
             {
-                AddIn.SaveLogin(Tester);
-                using (var addIn = new AddIn())
+                var addIn = signedIn.AddIn;
+                var dialogs = signedIn.Dialogs;
+                FrmOption form = Ui.OpenOptions(addIn);
+
+                Ui.Type(form, "txtRecurringItemUploadInterval", "");
+                Ui.Press(form, "CmdOK_Click");
+                Ui.Type(form, "txtRecurringItemUploadInterval", "3");
+                Ui.Get<CheckBox>(form, "chkCalRefInterval").Checked = true;
+                Ui.Type(form, "txtCalendarUpdateInterval", "2");
+                Ui.Get<ComboBox>(form, "cboCalendarUpdateUnit").SelectedIndex = 0;
+                Ui.Press(form, "CmdOK_Click");
+                Ui.Type(form, "txtCalendarUpdateInterval", "15");
+                Ui.Get<CheckBox>(form, "chkConRefLoad").Checked = true;
+                Ui.Type(form, "txtTimeout", "60");
+                Ui.Press(form, "CmdOK_Click");
+
+                Assert.Equal(new[]
                 {
-                    addIn.Start();
-                    FrmOption form = Ui.OpenOptions(addIn);
-
-                    Ui.Type(form, "txtRecurringItemUploadInterval", "");
-                    Ui.Press(form, "CmdOK_Click");
-                    Ui.Type(form, "txtRecurringItemUploadInterval", "3");
-                    Ui.Get<CheckBox>(form, "chkCalRefInterval").Checked = true;
-                    Ui.Type(form, "txtCalendarUpdateInterval", "2");
-                    Ui.Get<ComboBox>(form, "cboCalendarUpdateUnit").SelectedIndex = 0;
-                    Ui.Press(form, "CmdOK_Click");
-                    Ui.Type(form, "txtCalendarUpdateInterval", "15");
-                    Ui.Get<CheckBox>(form, "chkConRefLoad").Checked = true;
-                    Ui.Type(form, "txtTimeout", "60");
-                    Ui.Press(form, "CmdOK_Click");
-
-                    Assert.Equal(new[]
-                    {
-                        MessageResource.SelectRecurApptValue,
-                        MessageResource.SyncCalendarLimitMinute1 + Constant.SyncCalendarMinMinute + MessageResource.SyncCalendarLimitMinute2
-                    }, dialogs.Shown);
-                    Assert.True(form.IsDisposed);
-                    Assert.Equal("3", Ui.Saved("ConfigInfo", "CalRecurringItemUploadInterval"));
-                    Assert.Equal("1", Ui.Saved("ConfigInfo", "CalRefInterval"));
-                    Assert.Equal("15", Ui.Saved("ConfigInfo", "CalUpdateInterval"));
-                    Assert.Equal("0", Ui.Saved("ConfigInfo", "CalUpdateUnit"));
-                    Assert.Equal("1", Ui.Saved("ConfigInfo", "ConRefreshLoad"));
-                    Assert.Equal("60", Ui.Saved("ConfigInfo", "QueryTimeOut"));
-                    Assert.Equal(60000, AIFOManager.TimeOutInterval);
-                }
+                    MessageResource.SelectRecurApptValue,
+                    MessageResource.SyncCalendarLimitMinute1 + Constant.SyncCalendarMinMinute + MessageResource.SyncCalendarLimitMinute2
+                }, dialogs.Shown);
+                Assert.True(form.IsDisposed);
+                Assert.Equal("3", Ui.Saved("ConfigInfo", "CalRecurringItemUploadInterval"));
+                Assert.Equal("1", Ui.Saved("ConfigInfo", "CalRefInterval"));
+                Assert.Equal("15", Ui.Saved("ConfigInfo", "CalUpdateInterval"));
+                Assert.Equal("0", Ui.Saved("ConfigInfo", "CalUpdateUnit"));
+                Assert.Equal("1", Ui.Saved("ConfigInfo", "ConRefreshLoad"));
+                Assert.Equal("60", Ui.Saved("ConfigInfo", "QueryTimeOut"));
+                Assert.Equal(60000, AIFOManager.TimeOutInterval);
             }
         }
 
         [Fact]
         public void ActionTypesComeFromTheServiceAndTheChosenOnesIdIsSaved()
         {
-            AddIn.ResetMachine();
-            using (var service = new Service())
-            using (var dialogs = new Dialogs())
+            using (var signedIn = new SignedIn())
             {
-                AddIn.SaveLogin(Tester);
-                using (var addIn = new AddIn())
-                {
-                    addIn.Start();
-                    FrmOption form = Ui.OpenOptions(addIn);
-                    var actionTypes = Ui.Get<ComboBox>(form, "cboCalendarItemActionType");
+                var addIn = signedIn.AddIn;
+                FrmOption form = Ui.OpenOptions(addIn);
+                var actionTypes = Ui.Get<ComboBox>(form, "cboCalendarItemActionType");
 
-                    Assert.Equal(new[] { "Call", "Email", "Meeting", "Onsite visit" }, actionTypes.Items.Cast<object>().Select(i => i.ToString()).OrderBy(i => i));
+                Assert.Equal(new[] { "Call", "Email", "Meeting", "Onsite visit" }, actionTypes.Items.Cast<object>().Select(i => i.ToString()).OrderBy(i => i));
 
-                    Ui.Get<ComboBox>(form, "cboCalendarItemType").SelectedIndex = 1;
-                    actionTypes.SelectedItem = "Meeting";
-                    Ui.Press(form, "CmdOK_Click");
+                Ui.Get<ComboBox>(form, "cboCalendarItemType").SelectedIndex = 1;
+                actionTypes.SelectedItem = "Meeting";
+                Ui.Press(form, "CmdOK_Click");
 
-                    Assert.Equal("1", Ui.Saved("ConfigInfo", "CalItemType"));
-                    Assert.Equal("Meeting", Ui.Saved("ConfigInfo", "CalToDoActionType"));
-                    Assert.Equal("4", Ui.Saved("ConfigInfo", "CalToDoActionTypeID"));
-                }
+                Assert.Equal("1", Ui.Saved("ConfigInfo", "CalItemType"));
+                Assert.Equal("Meeting", Ui.Saved("ConfigInfo", "CalToDoActionType"));
+                Assert.Equal("4", Ui.Saved("ConfigInfo", "CalToDoActionTypeID"));
             }
         }
 

@@ -71,8 +71,16 @@ namespace EvnoVel.Tests
             _process = Process.Start(start);
             _process.ErrorDataReceived += (sender, e) => { };
             _process.BeginErrorReadLine();
-            Wait.Until(IsUp, 20);
-            Assert.False(_process.HasExited, "the service could not start: is port 443 taken?");
+            try
+            {
+                Assert.False(_process.WaitForExit(500), "the service could not start: is port 443 taken?");
+                Wait.Until(IsUp, 20);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public string DataPath { get; private set; }
