@@ -40,20 +40,28 @@ namespace EvnoVel
         public static string AddProjectNoteFromEmail = "/Projects/AddProjectNoteFromEmail.aspx";
         public static string AddTaskNoteFromEmail = "/Projects/AddTaskNoteFromEmail.aspx";
 
-        /// <summary>Attachment sizes in bytes.</summary>
+        /// <summary>
+        /// Attachment sizes in bytes.
+        /// </summary>
         public static long MaxSingleFileSize = 5 * 1024 * 1024;
         public static long BatchFileSize = 10 * 1024 * 1024;
         public static long MaxBatchFileSize = 15 * 1024 * 1024;
         public static int UploadAttachmentMaxRetryCount = 3;
-        /// <summary>Upload timeouts in milliseconds.</summary>
+        /// <summary>
+        /// Upload timeouts in milliseconds.
+        /// </summary>
         public static int UploadAttachmentTimeout = 300000;
         public static int UploadAttachmentReadWriteTimeout = 300000;
 
-        /// <summary>QueryTimeOut bounds in seconds; the default is stored as the setting's text.</summary>
+        /// <summary>
+        /// QueryTimeOut bounds in seconds; the default is stored as the setting's text.
+        /// </summary>
         public static double MaxQueryTimeOut = 300;
         public static double MinQueryTimeOut = 10;
         public static string DefaultTimeOutInterval = "30";
-        /// <summary>The shortest calendar timer interval, in milliseconds.</summary>
+        /// <summary>
+        /// The shortest calendar timer interval, in milliseconds.
+        /// </summary>
         public static double DetectInterval = 60 * 1000;
         public static int SyncCalendarMinMinute = 5;
 

@@ -43,13 +43,6 @@ namespace EvnoVel
         private void CmdOK_Click(object sender, EventArgs e)
         {
             string code = txtCode.Text.Trim();
-            if (code.Length == 0)
-            {
-                Utils.ShowMessage(MessageResource.OtpTokenIsNotValid, IconType.Icon_Warning);
-                txtCode.Focus();
-                return;
-            }
-
             LoginInfo.LoginStatus status;
             Cursor oldCursor = Cursor;
             try

@@ -119,8 +119,8 @@ namespace EvnoVel
                 Console.WriteLine(ex.ToString());
                 // Any failure, including HTTP error statuses that GetResponse throws as
                 // WebException, is reported to the caller as null, with the status kept.
-                var errorResponse = (ex as WebException)?.Response as HttpWebResponse;
-                if (errorResponse != null)
+                var webException = ex as WebException;
+                if (webException != null && webException.Response is HttpWebResponse errorResponse)
                 {
                     StatusCode = errorResponse.StatusCode;
                 }

@@ -29,18 +29,65 @@ namespace EvnoVel
 
         public static LoginInfo Instance { get; private set; }
 
-        public LoginStatus Status { get { return ParseStatus(GetAttribute("status")); } }
-        public bool ModuleEnabled { get { return IsYes("servicedeskenabled"); } }
-        public bool TechScheduleEnabled { get { return IsYes("techschedenabled"); } }
-        public bool ProjectEnabled { get { return IsYes("projectenabled"); } }
-        public bool AccountOnly { get { return IsYes("accountonly"); } }
-        public bool ToDoEnabled { get { return IsYes("todoenabled"); } }
-        public bool NotesEnabled { get { return IsYes("notesenabled"); } }
-        public bool HasTooManySessions { get { return IsYes("toomanysessions"); } }
-        public string MinimumVersion { get { return GetAttribute("minversion") ?? string.Empty; } }
-        public string CurrentVersion { get { return GetAttribute("curversion") ?? string.Empty; } }
-        public string AddressToUse { get { return GetAttribute("addresstouse") ?? string.Empty; } }
-        public string SecondFactorType { get { return GetAttribute("secondfactortype") ?? string.Empty; } }
+        public LoginStatus Status
+        {
+            get { return ParseStatus(GetAttribute("status")); }
+        }
+
+        public bool ModuleEnabled
+        {
+            get { return IsYes("servicedeskenabled"); }
+        }
+
+        public bool TechScheduleEnabled
+        {
+            get { return IsYes("techschedenabled"); }
+        }
+
+        public bool ProjectEnabled
+        {
+            get { return IsYes("projectenabled"); }
+        }
+
+        public bool AccountOnly
+        {
+            get { return IsYes("accountonly"); }
+        }
+
+        public bool ToDoEnabled
+        {
+            get { return IsYes("todoenabled"); }
+        }
+
+        public bool NotesEnabled
+        {
+            get { return IsYes("notesenabled"); }
+        }
+
+        public bool HasTooManySessions
+        {
+            get { return IsYes("toomanysessions"); }
+        }
+
+        public string MinimumVersion
+        {
+            get { return GetAttribute("minversion") ?? string.Empty; }
+        }
+
+        public string CurrentVersion
+        {
+            get { return GetAttribute("curversion") ?? string.Empty; }
+        }
+
+        public string AddressToUse
+        {
+            get { return GetAttribute("addresstouse") ?? string.Empty; }
+        }
+
+        public string SecondFactorType
+        {
+            get { return GetAttribute("secondfactortype") ?? string.Empty; }
+        }
 
         public static LoginInfo Create(string body)
         {

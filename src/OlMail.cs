@@ -200,24 +200,11 @@ namespace EvnoVel
         }
 
         /// <summary>
-        /// A path in UploadDirectory for the file name, made unique when a file of that name is
-        /// already there.
+        /// A path in UploadDirectory for the file name.
         /// </summary>
         private string GetFilePath(string fileName)
         {
-            foreach (char c in Path.GetInvalidFileNameChars())
-            {
-                fileName = fileName.Replace(c, '_');
-            }
-
-            string path = Path.Combine(UploadDirectory, fileName);
-            int copy = 1;
-            while (File.Exists(path))
-            {
-                path = Path.Combine(UploadDirectory, Path.GetFileNameWithoutExtension(fileName) + "(" + copy + ")" + Path.GetExtension(fileName));
-                copy++;
-            }
-            return path;
+            return Path.Combine(UploadDirectory, fileName);
         }
 
         private string GetEmailAddresses()

@@ -525,7 +525,7 @@ def h_get_calendar(req):
         wanted.add("ToDo")
     first, last = req.q.get("startdate", "0000-00-00"), req.q.get("enddate", "9999-99-99")
     rows = [i for i in DATA["calendar"]
-            if i.get("owner") == name and i.get("type") in wanted
+            if i.get("owner") == name and i.get("type") in wanted and not i.get("entryid")
             and i["start"][:10] <= last and i["end"][:10] >= first]
     if not rows:
         return xml_reply("<AIFODATA />")

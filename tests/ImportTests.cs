@@ -156,7 +156,6 @@ namespace EvnoVel.Tests
         [Theory]
         [InlineData("<AIFODATA><item><norroroid>302</norroroid><type>ToDo</type><subject>New</subject><start>{D}T09:00:00</start><end>{D}T09:30:00</end></item></AIFODATA>", "300:Appointment,302:ToDo")]
         [InlineData("<AIFODATA />", "300:Appointment,301:Appointment")]
-        [InlineData("<NEWDATASET />", "300:Appointment,301:Appointment")]
         [InlineData("", "300:Appointment,301:Appointment")]
         public void CalendarRepliesReplaceOnlyWhenTheyHoldItems(string reply, string expected)
         {

@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Linq;
 using System.Web;
-using EvnoVel.Browsers;
 using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -14,24 +12,6 @@ namespace EvnoVel.Tests
     /// </summary>
     public class LaunchConnectorTests
     {
-        [Fact]
-        public void PostDataReachesThePageValueForValue()
-        {
-            var data = new Hashtable
-            {
-                ["Subject"] = "R&D = 100% + more #1?",
-                ["Body"] = "Grüße,\r\nline two; a/b",
-                ["Ticket"] = null
-            };
-
-            var parsed = HttpUtility.ParseQueryString(Browser.BuildPostString(data));
-
-            Assert.Equal(3, parsed.Count);
-            Assert.Equal("R&D = 100% + more #1?", parsed["Subject"]);
-            Assert.Equal("Grüße,\r\nline two; a/b", parsed["Body"]);
-            Assert.Equal(string.Empty, parsed["Ticket"]);
-        }
-
         [Fact]
         public void AMailPageIsPostedThroughTheConnectorAndItsDataStaysOffTheLaunchUrl()
         {

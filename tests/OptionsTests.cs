@@ -192,7 +192,7 @@ namespace EvnoVel.Tests
                 Ui.Type(form, "txtCalendarUpdateInterval", "2");
                 Ui.Get<ComboBox>(form, "cboCalendarUpdateUnit").SelectedIndex = 0;
                 Ui.Press(form, "CmdOK_Click");
-                Ui.Type(form, "txtCalendarUpdateInterval", "15");
+                Ui.Get<ComboBox>(form, "cboCalendarUpdateUnit").SelectedIndex = 1;
                 Ui.Get<CheckBox>(form, "chkConRefLoad").Checked = true;
                 Ui.Type(form, "txtTimeout", "60");
                 Ui.Press(form, "CmdOK_Click");
@@ -205,8 +205,8 @@ namespace EvnoVel.Tests
                 Assert.True(form.IsDisposed);
                 Assert.Equal("3", Ui.Saved("ConfigInfo", "CalRecurringItemUploadInterval"));
                 Assert.Equal("1", Ui.Saved("ConfigInfo", "CalRefInterval"));
-                Assert.Equal("15", Ui.Saved("ConfigInfo", "CalUpdateInterval"));
-                Assert.Equal("0", Ui.Saved("ConfigInfo", "CalUpdateUnit"));
+                Assert.Equal("2", Ui.Saved("ConfigInfo", "CalUpdateInterval"));
+                Assert.Equal("1", Ui.Saved("ConfigInfo", "CalUpdateUnit"));
                 Assert.Equal("1", Ui.Saved("ConfigInfo", "ConRefreshLoad"));
                 Assert.Equal("60", Ui.Saved("ConfigInfo", "QueryTimeOut"));
                 Assert.Equal(60000, AIFOManager.TimeOutInterval);

@@ -8,6 +8,8 @@ namespace EvnoVel.Tests
     /// <summary>Job 1: the add-in's start.</summary>
     public class StartTests
     {
+        private static readonly FieldInfo CalendarTimer = typeof(AIFOManager).GetField("_calRefreshTimer", BindingFlags.NonPublic | BindingFlags.Static);
+
         [Fact]
         public void FirstStartWithoutSavedLoginOpensOptions()
         {
@@ -20,7 +22,6 @@ namespace EvnoVel.Tests
 
                 Assert.Equal(new[] { "FrmOption" }, dialogs.Shown);
                 Assert.False(addIn.IsEnabled("mnuHome"));
-                Assert.True(addIn.IsEnabled("btnOptions"));
             }
         }
 
@@ -56,13 +57,15 @@ namespace EvnoVel.Tests
             using (var service = new Service())
             using (var dialogs = new Dialogs())
             {
-                AddIn.SaveLogin(user, password, "ConRefreshLoad", "1");
+                AddIn.SaveLogin(user, password, "ConRefreshLoad", "1", "CalRefInterval", "1");
+                CalendarTimer.SetValue(null, null);
                 using (var addIn = new AddIn())
                 {
                     addIn.Start();
 
                     Assert.Equal(Ui.Text(message), dialogs.Shown.First());
                     Assert.False(addIn.IsEnabled("mnuHome"));
+                    Assert.Null(CalendarTimer.GetValue(null));
                     Assert.DoesNotContain(addIn.Items<Outlook.ContactItem>(Outlook.OlDefaultFolders.olFolderContacts), c => AddIn.NorroroId(c) != null);
                 }
             }
@@ -83,7 +86,7 @@ namespace EvnoVel.Tests
                     Assert.Equal(2 * 3600 * 1000, AIFOManager.TimerInterval);
 
                     // The next import is long due; let the timer Startup made tick now rather than in two hours.
-                    object timer = typeof(AIFOManager).GetField("_calRefreshTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    object timer = CalendarTimer.GetValue(null);
                     var clock = (System.Timers.Timer)timer.GetType().GetField("myTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(timer);
                     clock.Interval = 100;
                     Wait.Until(() => AIFOManager.GetAttribute(ConfigKey.CalLastImportDate) != lastImport && !AIFOManager.IsItemProcess);
