@@ -275,17 +275,25 @@ def sign_in_needed(req):
 
 # ---------------------------------------------------------------- authentication
 
-def h_login(req):
-    name = req.field("username")
-    user = get_user(name)
-    if user is None:
-        return login_info("LoginNotValid")
+def account_refusal(req, user):
+    """What a login and a username check both answer before the password counts, or None."""
     if zone_mismatch(req, user):
         return login_info("ZoneSwitchRequest", user)
     if user.get("locked"):
         return login_info("AccountLocked", user)
     if user.get("sso"):
         return login_info("SingleSignOnRequired", user)
+    return None
+
+
+def h_login(req):
+    name = req.field("username")
+    user = get_user(name)
+    if user is None:
+        return login_info("LoginNotValid")
+    refusal = account_refusal(req, user)
+    if refusal:
+        return refusal
     ok = password_ok(user, req.field("password"))
     save()
     if not ok:
@@ -341,13 +349,7 @@ def h_check_user_name(req):
         return login_info("LoginNotValid")
     if user.get("zone_out_of_sync"):
         return html_page("Not found", "<p>Not found</p>", 404)
-    if zone_mismatch(req, user):
-        return login_info("ZoneSwitchRequest", user)
-    if user.get("locked"):
-        return login_info("AccountLocked", user)
-    if user.get("sso"):
-        return login_info("SingleSignOnRequired", user)
-    return login_info("UserNameIsValid", user)
+    return account_refusal(req, user) or login_info("UserNameIsValid", user)
 
 
 def h_session_status(req):

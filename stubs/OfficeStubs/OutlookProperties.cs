@@ -207,35 +207,40 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public class Recipients : IEnumerable
+    /// <summary>
+    /// A mail's list kept in the store as one element with a child element per entry
+    /// (Recipients and Attachments): 1-based, as in Outlook.
+    /// </summary>
+    public abstract class StoredList<T> : IEnumerable
     {
-        private readonly List<Recipient> _recipients = new List<Recipient>();
+        private readonly List<T> _entries = new List<T>();
+        private readonly string _elementName;
+        private readonly string _childName;
 
-        internal Recipients()
+        internal StoredList(string elementName, string childName)
         {
+            _elementName = elementName;
+            _childName = childName;
         }
 
         public int Count
         {
-            get { return _recipients.Count; }
+            get { return _entries.Count; }
         }
 
-        /// <summary>
-        /// 1-based, as in Outlook.
-        /// </summary>
-        public Recipient this[int index]
+        public T this[int index]
         {
-            get { return _recipients[index - 1]; }
+            get { return _entries[index - 1]; }
         }
 
         public IEnumerator GetEnumerator()
         {
-            return _recipients.ToArray().GetEnumerator();
+            return _entries.ToArray().GetEnumerator();
         }
 
         internal void Read(XmlElement element)
         {
-            _recipients.Clear();
+            _entries.Clear();
             if (element == null)
             {
                 return;
@@ -246,22 +251,44 @@ namespace Microsoft.Office.Interop.Outlook
                 XmlElement child = node as XmlElement;
                 if (child != null)
                 {
-                    _recipients.Add(new Recipient(child.GetAttribute("Name"), child.GetAttribute("Address")));
+                    _entries.Add(ReadEntry(child));
                 }
             }
         }
 
         internal XmlElement Write(XmlDocument doc)
         {
-            XmlElement element = doc.CreateElement("Recipients");
-            foreach (Recipient recipient in _recipients)
+            XmlElement element = doc.CreateElement(_elementName);
+            foreach (T entry in _entries)
             {
-                XmlElement child = doc.CreateElement("Recipient");
-                child.SetAttribute("Name", recipient.Name);
-                child.SetAttribute("Address", recipient.Address);
+                XmlElement child = doc.CreateElement(_childName);
+                WriteEntry(child, entry);
                 element.AppendChild(child);
             }
             return element;
+        }
+
+        protected abstract T ReadEntry(XmlElement child);
+
+        protected abstract void WriteEntry(XmlElement child, T entry);
+    }
+
+    public class Recipients : StoredList<Recipient>
+    {
+        internal Recipients()
+            : base("Recipients", "Recipient")
+        {
+        }
+
+        protected override Recipient ReadEntry(XmlElement child)
+        {
+            return new Recipient(child.GetAttribute("Name"), child.GetAttribute("Address"));
+        }
+
+        protected override void WriteEntry(XmlElement child, Recipient recipient)
+        {
+            child.SetAttribute("Name", recipient.Name);
+            child.SetAttribute("Address", recipient.Address);
         }
     }
 
@@ -278,61 +305,22 @@ namespace Microsoft.Office.Interop.Outlook
         public string Address { get; private set; }
     }
 
-    public class Attachments : IEnumerable
+    public class Attachments : StoredList<Attachment>
     {
-        private readonly List<Attachment> _attachments = new List<Attachment>();
-
         internal Attachments()
+            : base("Attachments", "Attachment")
         {
         }
 
-        public int Count
+        protected override Attachment ReadEntry(XmlElement child)
         {
-            get { return _attachments.Count; }
+            return new Attachment(child.GetAttribute("FileName"), Convert.FromBase64String(child.InnerText.Trim()));
         }
 
-        /// <summary>
-        /// 1-based, as in Outlook.
-        /// </summary>
-        public Attachment this[int index]
+        protected override void WriteEntry(XmlElement child, Attachment attachment)
         {
-            get { return _attachments[index - 1]; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _attachments.ToArray().GetEnumerator();
-        }
-
-        internal void Read(XmlElement element)
-        {
-            _attachments.Clear();
-            if (element == null)
-            {
-                return;
-            }
-
-            foreach (XmlNode node in element.ChildNodes)
-            {
-                XmlElement child = node as XmlElement;
-                if (child != null)
-                {
-                    _attachments.Add(new Attachment(child.GetAttribute("FileName"), Convert.FromBase64String(child.InnerText.Trim())));
-                }
-            }
-        }
-
-        internal XmlElement Write(XmlDocument doc)
-        {
-            XmlElement element = doc.CreateElement("Attachments");
-            foreach (Attachment attachment in _attachments)
-            {
-                XmlElement child = doc.CreateElement("Attachment");
-                child.SetAttribute("FileName", attachment.FileName);
-                child.InnerText = Convert.ToBase64String(attachment.Content);
-                element.AppendChild(child);
-            }
-            return element;
+            child.SetAttribute("FileName", attachment.FileName);
+            child.InnerText = Convert.ToBase64String(attachment.Content);
         }
     }
 
