@@ -326,7 +326,7 @@ namespace EvnoVel
                 case LoginInfo.LoginStatus.ZoneSwitchRequest:
                 case LoginInfo.LoginStatus.SecondFactorAuthentication:
                 default:
-                    _logger.ExtendLog("CheckloginSecondFactor error: " + responseLoginStatus.GetTypeCode());
+                    _logger.ExtendLog("CheckloginSecondFactor error: " + responseLoginStatus);
                     Utils.ShowMessage(MessageResource.OtpTokenIsNotValid, IconType.Icon_Warning);
                     responseLoginStatus = LoginInfo.LoginStatus.SecondFactorAuthentication;
                     break;
@@ -819,55 +819,60 @@ namespace EvnoVel
                 }
                 return;
             }
-            // Set before the network call and cleared at the end. If the request times out,
-            // KillProcess also clears it.
+            // Set before the network call and cleared in finally, also when the import throws. If
+            // the request times out, KillProcess also clears it.
             IsItemProcess = true;
-            string urlGetContacts = GetAllURL(url);
-            if (ThisAddIn.GetDataRequestType.Length > 0)
+            try
             {
-                urlGetContacts += "&RequestType=" + ThisAddIn.GetDataRequestType;
-            }
-            if (isReset)
-            {
-                urlGetContacts += "&Reset=TRUE";
-            }
-            if (isOwner)
-            {
-                urlGetContacts += "&AccountOwnerOnly=TRUE";
-            }
-            string xmlContacts = NorroRoHelper.ImportNorroroItems(urlGetContacts);
-            AIFOManager.StopProgressRun();
-            AIFOManager._logger.ExtendLog("import contacts:" + xmlContacts);
-            // After a timeout, KillProcess has set _isTimeOut, so the network warning is
-            // suppressed once and the flag is reset here.
-            if (string.IsNullOrWhiteSpace(xmlContacts))
-            {
-                if (!_isTimeOut && ThisAddIn.ManualGetItem)
+                string urlGetContacts = GetAllURL(url);
+                if (ThisAddIn.GetDataRequestType.Length > 0)
                 {
-                    Utils.ShowMessage(MessageResource.CheckNetWork, IconType.Icon_Warning);
+                    urlGetContacts += "&RequestType=" + ThisAddIn.GetDataRequestType;
+                }
+                if (isReset)
+                {
+                    urlGetContacts += "&Reset=TRUE";
+                }
+                if (isOwner)
+                {
+                    urlGetContacts += "&AccountOwnerOnly=TRUE";
+                }
+                string xmlContacts = NorroRoHelper.ImportNorroroItems(urlGetContacts);
+                AIFOManager.StopProgressRun();
+                AIFOManager._logger.ExtendLog("import contacts:" + xmlContacts);
+                // After a timeout, KillProcess has set _isTimeOut, so the network warning is
+                // suppressed once and the flag is reset here.
+                if (string.IsNullOrWhiteSpace(xmlContacts))
+                {
+                    if (!_isTimeOut && ThisAddIn.ManualGetItem)
+                    {
+                        Utils.ShowMessage(MessageResource.CheckNetWork, IconType.Icon_Warning);
+                    }
+                    else
+                    {
+                        _isTimeOut = false;
+                    }
+                    AIFOManager._logger.BasicLog("Get nothing from connecting to Norroro.");
+                }
+                else if (xmlContacts.StartsWith("<?xml", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    OutlookHelper.ImportContacts(xmlContacts);
+                }
+                else if (xmlContacts.IndexOf("NOREC") > -1)
+                {
+                    AIFOManager._logger.BasicLog("There were no Contact changes detected since the last Get.");
+                    AIFOManager._logger.ExtendLog("Return string from Norroro: " + xmlContacts);
                 }
                 else
                 {
-                    _isTimeOut = false;
+                    AIFOManager._logger.BasicLog("Get Contacts was unable to complete due to an error");
+                    AIFOManager._logger.ExtendLog("Return string from Norroro: " + xmlContacts);
                 }
-                AIFOManager._logger.BasicLog("Get nothing from connecting to Norroro.");
             }
-            else if (xmlContacts.StartsWith("<?xml", StringComparison.InvariantCultureIgnoreCase))
+            finally
             {
-                OutlookHelper.ImportContacts(xmlContacts);
+                IsItemProcess = false;
             }
-            else if (xmlContacts.IndexOf("NOREC") > -1)
-            {
-                AIFOManager._logger.BasicLog("There were no Contact changes detected since the last Get.");
-                AIFOManager._logger.ExtendLog("Return string from Norroro: " + xmlContacts);
-            }
-            else
-            {
-                AIFOManager._logger.BasicLog("Get Contacts was unable to complete due to an error");
-                AIFOManager._logger.ExtendLog("Return string from Norroro: " + xmlContacts);
-            }
-
-            IsItemProcess = false;
         }
 
         //Export norroro action types into AIFO
@@ -938,54 +943,59 @@ namespace EvnoVel
                 return;
             }
             IsItemProcess = true;
-            string urlGetCalendarItems = GetAllURL(url);
-            // The dates are sent without time. Example: a range from 1 to 31 March sends
-            // StartDate=...-03-01 and EndDate=...-03-31.
-            string url2 = string.Format("{0}&GetAppointments=true&GetServiceCalls=true&GetToDos=true&StartDate={1:yyyy-MM-dd}&EndDate={2:yyyy-MM-dd}", urlGetCalendarItems, startDate, endDate);
-            if (ThisAddIn.GetDataRequestType.Length > 0)
+            try
             {
-                url2 += "&RequestType=" + ThisAddIn.GetDataRequestType;
-            }
-            string xmlCalendarItems = NorroRoHelper.ImportNorroroItems(url2);
-            AIFOManager.StopProgressRun();
-
-            _logger.ExtendLog("import calendaritems:" + xmlCalendarItems);
-
-            if (string.IsNullOrWhiteSpace(xmlCalendarItems))
-            {
-                if (!_isTimeOut && ThisAddIn.ManualGetItem)
+                string urlGetCalendarItems = GetAllURL(url);
+                // The dates are sent without time. Example: a range from 1 to 31 March sends
+                // StartDate=...-03-01 and EndDate=...-03-31.
+                string url2 = string.Format("{0}&GetAppointments=true&GetServiceCalls=true&GetToDos=true&StartDate={1:yyyy-MM-dd}&EndDate={2:yyyy-MM-dd}", urlGetCalendarItems, startDate, endDate);
+                if (ThisAddIn.GetDataRequestType.Length > 0)
                 {
-                    Utils.ShowMessage(MessageResource.CheckNetWork, IconType.Icon_Warning);
+                    url2 += "&RequestType=" + ThisAddIn.GetDataRequestType;
+                }
+                string xmlCalendarItems = NorroRoHelper.ImportNorroroItems(url2);
+                AIFOManager.StopProgressRun();
+
+                _logger.ExtendLog("import calendaritems:" + xmlCalendarItems);
+
+                if (string.IsNullOrWhiteSpace(xmlCalendarItems))
+                {
+                    if (!_isTimeOut && ThisAddIn.ManualGetItem)
+                    {
+                        Utils.ShowMessage(MessageResource.CheckNetWork, IconType.Icon_Warning);
+                    }
+                    else
+                    {
+                        _isTimeOut = false;
+                    }
+                    _logger.BasicLog("Get nothing from connecting to Norroro.");
+                }
+                else if (xmlCalendarItems.StartsWith("<AIFODATA>", StringComparison.InvariantCultureIgnoreCase)) //  Handle results
+                {
+                    //Save checking time
+                    string lastCheck = DateTime.Now.ToString("s");
+                    AIFOManager.SetAttribute(ConfigKey.CalLastImportDate, lastCheck);
+                    AIFOManager.SaveRegister(false, true);
+                    Utils.SetNextApptImportDate();
+                    OutlookHelper.SaveCalendarItems(startDate, endDate, xmlCalendarItems);
+                }
+                else if (xmlCalendarItems.StartsWith("<AIFODATA />", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    _logger.BasicLog("Get Calendar Items was selected, but no appointments were found in Norroro for the specified time period, " + startDate.ToString("s") + " through " + endDate.ToString("s"));
+                }
+                else if (xmlCalendarItems.StartsWith("<NEWDATASET />", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    _logger.BasicLog("ERROR at Norroro:  Requested DataProvider not found. Download failed.");
                 }
                 else
                 {
-                    _isTimeOut = false;
+                    _logger.BasicLog("Download from norroro failed.");
                 }
-                _logger.BasicLog("Get nothing from connecting to Norroro.");
             }
-            else if (xmlCalendarItems.StartsWith("<AIFODATA>", StringComparison.InvariantCultureIgnoreCase)) //  Handle results
+            finally
             {
-                //Save checking time
-                string lastCheck = DateTime.Now.ToString("s");
-                AIFOManager.SetAttribute(ConfigKey.CalLastImportDate, lastCheck);
-                AIFOManager.SaveRegister(false, true);
-                Utils.SetNextApptImportDate();
-                OutlookHelper.SaveCalendarItems(startDate, endDate, xmlCalendarItems);
+                IsItemProcess = false;
             }
-            else if (xmlCalendarItems.StartsWith("<AIFODATA />", StringComparison.InvariantCultureIgnoreCase))
-            {
-                _logger.BasicLog("Get Calendar Items was selected, but no appointments were found in Norroro for the specified time period, " + startDate.ToString("s") + " through " + endDate.ToString("s"));
-            }
-            else if (xmlCalendarItems.StartsWith("<NEWDATASET />", StringComparison.InvariantCultureIgnoreCase))
-            {
-                _logger.BasicLog("ERROR at Norroro:  Requested DataProvider not found. Download failed.");
-            }
-            else
-            {
-                _logger.BasicLog("Download from norroro failed.");
-            }
-
-            IsItemProcess = false;
         }
 
         public static void DisplayConfirmForm()
@@ -1156,7 +1166,7 @@ namespace EvnoVel
                         AddAppUrl = Utils.TrimUrl(EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString());
                     }
 
-                    if (current.GetAttribute("Name").Equals("AddToDoToAT", StringComparison.OrdinalIgnoreCase))
+                    if (current.GetAttribute("Name").Equals("AddToDoToAT", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(current.GetAttribute("ConnectUrl")))
                     {
                         AddTodoUrl = Utils.TrimUrl(EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString());
                     }

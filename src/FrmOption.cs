@@ -200,11 +200,11 @@ namespace EvnoVel
                 // Index 1 is "To-Do" in the designer list. Any other choice clears the action
                 // type, which SaveFormValues then stores as ID "-1".
                 case 1:
-                    lblItemType.ForeColor = SystemColors.ControlText;
+                    lblActionType.ForeColor = SystemColors.ControlText;
                     cboCalendarItemActionType.Enabled = true;
                     break;
                 default:
-                    lblItemType.ForeColor = SystemColors.ControlDarkDark;
+                    lblActionType.ForeColor = SystemColors.ControlDarkDark;
                     cboCalendarItemActionType.SelectedIndex = -1;
                     cboCalendarItemActionType.Enabled = false;
                     break;
@@ -278,7 +278,7 @@ namespace EvnoVel
 
                 lblDefaultCalendarSettings.ForeColor = SystemColors.ControlText;
                 lblItemType.ForeColor = SystemColors.ControlText;
-                lblActionType.ForeColor = SystemColors.ControlText;
+                lblActionType.ForeColor = cboCalendarItemActionType.Enabled ? SystemColors.ControlText : SystemColors.ControlDarkDark;
                 lblCalRefresh.ForeColor = SystemColors.ControlText;
                 lblCalRefBack.ForeColor = SystemColors.ControlText;
                 lblCalRefForw.ForeColor = SystemColors.ControlText;
@@ -864,6 +864,29 @@ namespace EvnoVel
                             {
                                 Utils.ShowMessage(MessageResource.ErrorConnect, IconType.Icon_Info);
                                 _logger.BasicLog("There was an error connecting to Norroro. The original login information has been retained.");
+                                return;
+                            }
+
+                            // Any other refusal keeps the stored login too. CheckVersion has
+                            // already shown its message for a version that is too old.
+                            if (isValidLogin != LoginInfo.LoginStatus.Ok &&
+                                isValidLogin != LoginInfo.LoginStatus.SecondFactorAuthentication &&
+                                isValidLogin != LoginInfo.LoginStatus.OnetimePasswordWasEmailed)
+                            {
+                                if (isValidLogin == LoginInfo.LoginStatus.AccountLocked)
+                                {
+                                    Utils.ShowMessage(MessageResource.AccountLocked, IconType.Icon_Warning);
+                                }
+                                else if (isValidLogin == LoginInfo.LoginStatus.PasswordChangeRequired)
+                                {
+                                    Utils.ShowMessage(MessageResource.PasswordChangeRequired, IconType.Icon_Info);
+                                }
+                                else if (isValidLogin != LoginInfo.LoginStatus.DoesNotMeetMinVersion)
+                                {
+                                    Utils.ShowMessage(MessageResource.InvalidLogin, IconType.Icon_Info);
+                                }
+                                _logger.BasicLog("Login information change is not valid: " + isValidLogin);
+                                txtUserName.Focus();
                                 return;
                             }
 

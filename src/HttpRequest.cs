@@ -220,11 +220,10 @@ namespace EvnoVel
                 request.ContentType = "application/x-www-form-urlencoded";
                 // HTTP/1.0 with KeepAlive off closes the connection after the login exchange.
                 request.ProtocolVersion = HttpVersion.Version10;
-                // Only % and & in the password are escaped, % first so the %26 added for & is not
-                // escaped again. Other reserved characters such as + or =, and the whole username,
-                // are sent as they are.
-                string postedData = string.Format("userName={0}&password={1}", AIFOManager.GetAttribute(UserKey.Username),
-                    AIFOManager.GetAttribute(UserKey.Password).Replace("%", "%25").Replace("&", "%26"));
+                // The username and password are form-encoded, so +, =, & and % reach the server as
+                // typed.
+                string postedData = string.Format("userName={0}&password={1}", Utils.UrlEncode(AIFOManager.GetAttribute(UserKey.Username)),
+                    Utils.UrlEncode(AIFOManager.GetAttribute(UserKey.Password)));
                 byte[] arrByte = Encoding.UTF8.GetBytes(postedData);
                 request.ContentLength = arrByte.Length;
                 using (var stream = request.GetRequestStream())

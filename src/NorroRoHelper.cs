@@ -456,7 +456,12 @@ namespace EvnoVel
 
 		private static void CloseSingleSignOnBrowser()
 		{
-			if (SingleSignOnBrowser != null)
+			if (SingleSignOnBrowser != null && SingleSignOnBrowser.IsDisposed)
+			{
+				// A window the user closed cannot be invoked; only the reference is cleared.
+				SingleSignOnBrowser = null;
+			}
+			else if (SingleSignOnBrowser != null)
 			{
 				// The window is closed on its own UI thread; the static reference is cleared even
 				// if Hide or Close throws, so later calls see no window.

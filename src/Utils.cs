@@ -592,18 +592,21 @@ namespace EvnoVel
                 return attachments;
             }
 
-            ZipFile zfile = new ZipFile(zippedFile);
             string attachmentName = string.Empty;
             Encoding encoding = new UTF8Encoding();
 
-            foreach (ZipEntry entry in zfile)
+            // The archive is closed on every path, so the file is not left locked.
+            using (ZipFile zfile = new ZipFile(zippedFile))
             {
-                // Names are decoded from Base64 UTF-8, the form ZipFile writes them in. An entry
-                // name that is not valid Base64 makes FromBase64String throw FormatException.
-                attachmentName = encoding.GetString(Convert.FromBase64String(entry.Name));
-                // The third argument is true only when the compressed size is below
-                // Constant.MaxSingleFileSize.
-                attachments.Add(new Attachment(attachmentName, entry.Size, entry.CompressedSize < Constant.MaxSingleFileSize, entry.CompressedSize));
+                foreach (ZipEntry entry in zfile)
+                {
+                    // Names are decoded from Base64 UTF-8, the form ZipFile writes them in. An entry
+                    // name that is not valid Base64 makes FromBase64String throw FormatException.
+                    attachmentName = encoding.GetString(Convert.FromBase64String(entry.Name));
+                    // The third argument is true only when the compressed size is below
+                    // Constant.MaxSingleFileSize.
+                    attachments.Add(new Attachment(attachmentName, entry.Size, entry.CompressedSize < Constant.MaxSingleFileSize, entry.CompressedSize));
+                }
             }
 
             return attachments;

@@ -23,8 +23,8 @@ namespace EvnoVel
         public XmlDomHelper(string xml)
         {
             // Strings ending in ".xml" or ".XML" are loaded as file paths, and anything else as
-            // XML text; mixed case such as ".Xml" counts as text. A LoadXml failure here is not
-            // reported and leaves the document empty.
+            // XML text; mixed case such as ".Xml" counts as text. A LoadXml failure here is logged
+            // and leaves the document empty.
             if (xml.EndsWith(".xml") || xml.EndsWith(".XML"))
             {
                 OpenXml(xml);
@@ -94,8 +94,9 @@ namespace EvnoVel
                     if ((nameNode != null) && (nameNode.ChildNodes.Count == 1) && (nameNode.ChildNodes[0].NodeType == XmlNodeType.Text))
                     {
                         // Siblings with a Name child are told apart by its text, giving paths like
-                        // //Settings/Item[Name='Mail']/Value.
-                        currentPath = currentPath + "[Name='" + nameNode.ChildNodes[0].Value + "']";
+                        // //Settings/Item[Name=concat('Mail', '')]/Value; concat() lets the text hold
+                        // an apostrophe, which a quoted literal cannot.
+                        currentPath = currentPath + "[Name=concat('" + nameNode.ChildNodes[0].Value.Replace("'", "', \"'\", '") + "', '')]";
                     }
 
                     currentPath = currentPath + @"/";
@@ -121,7 +122,7 @@ namespace EvnoVel
             catch (System.Exception ex)
             {
                 // Only a parse error whose message mentions an invalid character is retried after
-                // stripping. Other errors return false without logging.
+                // stripping. Other errors are logged and return false.
                 if (ex.Message.ToLower().IndexOf("invalid character") > -1)
                 {
                     try
@@ -137,6 +138,7 @@ namespace EvnoVel
                 }
                 else
                 {
+                    logger.ErrorLog(ex);
                     return false;
                 }
             }
@@ -233,9 +235,9 @@ namespace EvnoVel
                 {
                     if (node.NodeType == XmlNodeType.Element)
                     {
-                        // An element with at most one child becomes a key/value pair on result.
-                        // One with more children becomes a nested T.
-                        if (node.ChildNodes.Count <= 1)
+                        // An element with at most one child, not itself an element, becomes a
+                        // key/value pair on result. Any other becomes a nested T.
+                        if (node.ChildNodes.Count <= 1 && !(node.FirstChild is XmlElement))
                         {
                             string key = node.Name;
                             string val = node.ChildNodes.Count == 1 ? node.ChildNodes[0].Value : string.Empty;
@@ -323,8 +325,8 @@ namespace EvnoVel
                     //need to strip invalid char
                     string tempValue = node.GetAttribute(key);
                     // Null or empty values skip cleaning, and WriteElementString writes them as
-                    // empty elements.
-                    string validValue = string.IsNullOrEmpty(tempValue) ? tempValue : System.Security.SecurityElement.Escape(Regex.Replace(tempValue, @"[\u0000-\u0008\u000B\u000C\u000E-\u001F]", string.Empty));
+                    // empty elements. The writer escapes &, < and > itself.
+                    string validValue = string.IsNullOrEmpty(tempValue) ? tempValue : Regex.Replace(tempValue, @"[\u0000-\u0008\u000B\u000C\u000E-\u001F]", string.Empty);
                     writer.WriteElementString(key, validValue);
                 }
             }
@@ -375,7 +377,7 @@ namespace EvnoVel
                     (intUTF == 0xD) ||
                     ((intUTF >= 0x20) && (intUTF <= 0xD7FF)) ||
                     ((intUTF >= 0xE000) && (intUTF <= 0xFFFD)) ||
-                    ((intUTF >= 0x10000) && (intUTF <= 0x10FFFF)))
+                    char.IsSurrogatePair(checkXml, i) || ((i > 0) && char.IsSurrogatePair(checkXml, i - 1)))
                     strippedXML.Append(c);
                 else
                     logger.ExtendLog(string.Format("Removes an illegal XML character from XML string:{0} \n ", c));

@@ -547,9 +547,8 @@ def parse_xml(text):
 
 
 def child_text(element, name):
-    """The add-in escapes each value before its XML writer escapes it again: one more unescape."""
     child = element.find(name)
-    return html.unescape(child.text).strip() if child is not None and child.text else ""
+    return child.text.strip() if child is not None and child.text else ""
 
 
 def normalize_time(value):

@@ -49,6 +49,7 @@ namespace EvnoVel.Tests
             Attachment zip = mail.Attachments.Single();
             Assert.True(zip.Zipped);
             Assert.Equal(new[] { "notes.txt", "report.PDF" }, Utils.GetZipEntry(zip.FileName).Select(a => a.FileName).OrderBy(n => n));
+            File.Open(zip.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             Assert.False(File.Exists(Path.Combine(mail.UploadDirectory, "huge.pdf")));
 
             OlMail single = Mail(("report.pdf", 300));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -114,6 +115,13 @@ namespace EvnoVel.Tests
                 var addIn = signedIn.AddIn;
                 var dialogs = signedIn.Dialogs;
                 ManualGet(addIn, "mnuGetCalendar");
+                // A get that fails on the way (the store cannot be written) does not hold up the next.
+                File.Delete(addIn.StorePath);
+                Directory.CreateDirectory(addIn.StorePath);
+                addIn.Click("mnuGetCalendar");
+                Wait.Until(() => !ThisAddIn.ManualGetItem);
+                Directory.Delete(addIn.StorePath);
+                Assert.False(AIFOManager.IsItemProcess);
                 ManualGet(addIn, "mnuGetCalendar");
 
                 Assert.Empty(dialogs.Shown);

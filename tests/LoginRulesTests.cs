@@ -31,6 +31,19 @@ namespace EvnoVel.Tests
         }
 
         [Fact]
+        public void PreLoginSendsThePasswordAsTyped()
+        {
+            const string password = "Se+cret=1&%";
+            AddIn.ResetMachine();
+            using (var service = new Service(data => data.Replace("\"Secret1!\"", "\"" + password + "\"")))
+            {
+                AddIn.SaveLogin("tester@norroro.example", password);
+
+                Assert.True(new HttpRequest().PreLogin(AIFOManager.GetURL(Constant.PreLoginUrlStr)));
+            }
+        }
+
+        [Fact]
         public void ZoneSwitchIsRetriedOnlyOnce()
         {
             AddIn.ResetMachine();

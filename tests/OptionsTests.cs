@@ -156,6 +156,20 @@ namespace EvnoVel.Tests
         }
 
         [Fact]
+        public void OkKeepsTheSavedLoginWhenTheTypedOneIsRefused()
+        {
+            using (var signedIn = new SignedIn())
+            {
+                FrmOption form = Ui.OpenOptions(signedIn.AddIn);
+                Ui.Type(form, "txtUserName", "locked@norroro.example");
+                Ui.Press(form, "CmdOK_Click");
+
+                Assert.Equal(new[] { MessageResource.AccountLocked }, signedIn.Dialogs.Shown);
+                Assert.Equal(Tester, Ui.Saved("UserInfo", "Username"));
+            }
+        }
+
+        [Fact]
         public void ResetLoginLeavesSingleSignOnForThePasswordSteps()
         {
             using (var signedIn = new SignedIn())

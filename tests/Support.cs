@@ -54,12 +54,17 @@ namespace EvnoVel.Tests
     {
         private readonly Process _process;
 
-        public Service()
+        /// <param name="editData">Changes the sample data's JSON text first, when given.</param>
+        public Service(Func<string, string> editData = null)
         {
             string dir = Paths.NewTempFolder();
             DataPath = Path.Combine(dir, "data.json");
             OutboxPath = Path.Combine(dir, "outbox.txt");
             File.Copy(Path.Combine(Paths.Stubs, "norroro_data.json"), DataPath);
+            if (editData != null)
+            {
+                File.WriteAllText(DataPath, editData(File.ReadAllText(DataPath)));
+            }
             var start = new ProcessStartInfo("python3",
                 string.Format("\"{0}\" --host 127.0.0.1 --port 443 --cert \"{1}\" --key \"{2}\" --data \"{3}\" --outbox \"{4}\"",
                     Path.Combine(Paths.Stubs, "norroro_server.py"), Path.Combine(Paths.Run, "cert.pem"),

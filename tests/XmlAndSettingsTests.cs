@@ -12,13 +12,15 @@ namespace EvnoVel.Tests
         public void ReadNodesMakesLeavesValuesAndDeeperElementsChildren()
         {
             var helper = new XmlDomHelper("<AIFODATA><contact id=\"7\"><norroroid>101</norroroid><company>Brown &amp; Sons</company><title/>"
-                + "<phones><work>1</work><mobile>2</mobile></phones></contact><contact><norroroid>102</norroroid></contact></AIFODATA>");
+                + "<phones><work>1</work><mobile>2</mobile></phones><address><city>Leeds</city></address></contact><contact><norroroid>102</norroroid></contact></AIFODATA>");
 
             List<DomNode> contacts = helper.ReadNodes<DomNode>("//contact");
             DomNode first = contacts[0];
             System.Collections.IEnumerator children = first.GetChildren();
             Assert.True(children.MoveNext());
             var phones = (DomNode)children.Current;
+            Assert.True(children.MoveNext());
+            var address = (DomNode)children.Current;
             Assert.False(children.MoveNext());
 
             Assert.Equal(new[] { "101", "102" }, contacts.Select(c => c.GetAttribute("norroroid")));
@@ -27,6 +29,7 @@ namespace EvnoVel.Tests
             Assert.Equal("Brown & Sons", first.GetAttribute("company"));
             Assert.Equal("", first.GetAttribute("title"));
             Assert.Equal("phones:1:2", phones.GetAttribute("nodename") + ":" + phones.GetAttribute("work") + ":" + phones.GetAttribute("mobile"));
+            Assert.Equal("address:Leeds", address.GetAttribute("nodename") + ":" + address.GetAttribute("city"));
             Assert.Null(first.GetAttribute("phones"));
             Assert.Null(helper.ReadNode<DomNode>("/none").GetAttribute("nodename"));
         }
@@ -46,8 +49,7 @@ namespace EvnoVel.Tests
 
             Assert.Equal(2, back.Count);
             Assert.Equal("E1", back[0].GetAttribute("entryid"));
-            // Values go out escaped once more than their XML needs; the service decodes them again.
-            Assert.Equal("Brown, Sons & Co <UK>", System.Net.WebUtility.HtmlDecode(back[0].GetAttribute("company")));
+            Assert.Equal("Brown, Sons & Co <UK>", back[0].GetAttribute("company"));
             Assert.Equal("Buyer", back[0].GetAttribute("title"));
             Assert.Equal("", back[0].GetAttribute("mobile"));
         }

@@ -66,8 +66,14 @@ namespace EvnoVel.Browsers
         public virtual void OpenNorroroOnline()
         {
             // Waits up to 4 seconds for the started process to exit and does not fail when it is
-            // still running.
-            Process.Start(Constant.NorroroOnLine).WaitForExit(4000);
+            // still running. Start gives no process when a running browser took the url.
+            using (Process process = Process.Start(Constant.NorroroOnLine))
+            {
+                if (process != null)
+                {
+                    process.WaitForExit(4000);
+                }
+            }
         }
 
         // useful for testing
@@ -330,8 +336,9 @@ namespace EvnoVel.Browsers
                 }
                 finally
                 {
-                    // Cleared even when the process calls throw, so a later Quit does not touch
-                    // the same process again.
+                    // Released and cleared even when the process calls throw, so a later Quit
+                    // does not touch the same process again.
+                    Process.Dispose();
                     Process = null;
                 }
             }
@@ -484,6 +491,7 @@ namespace EvnoVel.Browsers
             //save details about the url
             var isPost = postdata != null;
 
+            ATTimer timeOutTimer = null;
             try
             {
                 //check for auth here
@@ -501,7 +509,7 @@ namespace EvnoVel.Browsers
                     StartPollingRequest();
                 }
 
-                var timeOutTimer = new ATTimer(AIFOManager.TimeOutInterval, AIFOManager.KillProcess, this);
+                timeOutTimer = new ATTimer(AIFOManager.TimeOutInterval, AIFOManager.KillProcess, this);
                 // Masks the user's encoded password in the log. It matches only when the password
                 // follows an "&".
                 Logger.ExtendLog("calling " + callingUrl.Replace("&password=" + Utils.UrlEncode(AIFOManager.GetAttribute(UserKey.Password)), "&password=****"));
@@ -560,6 +568,10 @@ namespace EvnoVel.Browsers
             catch (Exception e)
             {
                 Logger.ExceptionLog(e);
+                if (timeOutTimer != null)
+                {
+                    timeOutTimer.Stop();
+                }
                 // Raises OnClose on failure too, so callers always hear back. A browser that had
                 // already started stays in the pool.
                 Close();

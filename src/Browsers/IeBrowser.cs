@@ -508,11 +508,9 @@ namespace EvnoVel.Browsers
 
                     // A window counts as ours only when it belongs to the process this browser
                     // launched.
-                    GetWindowThreadProcessId(ie.HWND, ref processId);
-
-                    // GetLastError is read through a separate P/Invoke, so it may not reflect this
-                    // call's error.
-                    if(GetLastError() == 0)
+                    // A zero thread id is the call's own failure; a separately read GetLastError
+                    // could hold a stale error from an earlier call.
+                    if(GetWindowThreadProcessId(ie.HWND, ref processId) != 0)
                     {
                         //If the process id is not match,API is webpage window, not expanded window, so get next InternetExplorer object.
                         if(processId != Process.Id)
