@@ -195,9 +195,9 @@ namespace EvnoVel
             bool authenticated = false;
             // Blocks until the user closes the dialog; only its IsSecondFactorAuthorized result is
             // used.
-            FrmSecondFactor Sec = new FrmSecondFactor(address, userName, password, otpEmailed);
-            Sec.ShowDialog();
-            if (Sec.IsSecondFactorAuthorized == true)
+            FrmSecondFactor secondFactorForm = new FrmSecondFactor(address, userName, password, otpEmailed);
+            secondFactorForm.ShowDialog();
+            if (secondFactorForm.IsSecondFactorAuthorized == true)
             {
                 authenticated = true;
             }
@@ -769,7 +769,7 @@ namespace EvnoVel
 
         #region Methods
 
-        //Stop coke progress bar
+        //Stop the shared progress bar
         public static void StopProgressRun()
         {
             if (ProgressRun.IsRunning)
@@ -881,12 +881,12 @@ namespace EvnoVel
             // The table is replaced before the request, so a failed or empty reply leaves it empty
             // rather than stale.
             ActionTypeTable = new Hashtable();
-            string urlGetCategories = AIFOManager.GetAllURL(url) + "&GetActions=true";
+            string urlGetActionTypes = AIFOManager.GetAllURL(url) + "&GetActions=true";
             if (ThisAddIn.GetDataRequestType.Length > 0)
             {
-                urlGetCategories += "&RequestType=" + ThisAddIn.GetDataRequestType;
+                urlGetActionTypes += "&RequestType=" + ThisAddIn.GetDataRequestType;
             }
-            string xmlActionTypes = NorroRoHelper.ImportNorroroItems(urlGetCategories);
+            string xmlActionTypes = NorroRoHelper.ImportNorroroItems(urlGetActionTypes);
             AIFOManager._logger.ExtendLog("ImportActionTypes:" + xmlActionTypes);
             if (xmlActionTypes == null || xmlActionTypes.Length == 0)
             {
@@ -1193,11 +1193,11 @@ namespace EvnoVel
 
                     if (current.GetAttribute("Name").Equals("GetCalendar", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(current.GetAttribute("ConnectUrl")))
                     {
-                        string temp = EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString();
+                        string calendarUrl = EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString();
 
                         // Calendar items and action types are fetched from the same URL.
-                        CalendarItemUrl = temp;
-                        ActionTypeUrl = temp;
+                        CalendarItemUrl = calendarUrl;
+                        ActionTypeUrl = calendarUrl;
                     }
 
                     if (current.GetAttribute("Name").Equals("SendCalendar", StringComparison.OrdinalIgnoreCase))

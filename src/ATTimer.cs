@@ -113,7 +113,7 @@ namespace EvnoVel
             // The timer is started here, before the handler is attached, and every constructor
             // calls this, so a new ATTimer is already running when the constructor returns.
             myTimer.Start();
-            myTimer.Elapsed += new ElapsedEventHandler(this.Register);
+            myTimer.Elapsed += new ElapsedEventHandler(this.TimerElapsed);
             // Wrapping timerEvent.Invoke means a null timerEvent throws here; further handlers can
             // still be added through OnTimer.
             this.OnTimer += new TimerEventHandler(timerEvent.Invoke);
@@ -131,7 +131,7 @@ namespace EvnoVel
         /// </summary>
         /// <param name="o"></param>
         /// <param name="e"></param>
-        private void Register(Object o, ElapsedEventArgs e)
+        private void TimerElapsed(Object o, ElapsedEventArgs e)
         {
             // Each tick passes this instance, so a handler can stop its own timer without keeping
             // a reference to it.

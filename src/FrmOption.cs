@@ -459,12 +459,12 @@ namespace EvnoVel
             }
 
             Cursor.Current = Cursors.WaitCursor;
-            LoginInfo.LoginStatus isValidUserName = AIFOManager.CheckUserName(txtAddress.Text, txtUserName.Text);
+            LoginInfo.LoginStatus userNameStatus = AIFOManager.CheckUserName(txtAddress.Text, txtUserName.Text);
             Cursor.Current = Cursors.Default;
 
             bool valid = false;
             _logger.ExtendLog("Testing if Username is valid: [" + txtUserName.Text + "] for [" + txtAddress.Text + "]");
-            switch (isValidUserName)
+            switch (userNameStatus)
             {
                 case LoginInfo.LoginStatus.LoginNotValid:
                     _logger.BasicLog("Username is not valid: [" + txtUserName.Text + "]");
@@ -521,7 +521,7 @@ namespace EvnoVel
                 default:
                     // Any LoginStatus value not listed here throws, and this method has no catch,
                     // so a new status needs its own case.
-                    throw new InvalidOperationException("The returned value was not handled: " + isValidUserName);
+                    throw new InvalidOperationException("The returned value was not handled: " + userNameStatus);
             }
 
             // Only Ok and UserNameIsValid move on to the password panel. Every other status leaves
@@ -609,10 +609,10 @@ namespace EvnoVel
 
                 // If Checklogin throws, the catch below restores the default cursor.
                 Cursor.Current = Cursors.WaitCursor;
-                LoginInfo.LoginStatus isValidLogin = AIFOManager.Checklogin(txtAddress.Text, txtUserName.Text, txtPassword.Text);
+                LoginInfo.LoginStatus loginStatus = AIFOManager.Checklogin(txtAddress.Text, txtUserName.Text, txtPassword.Text);
                 Cursor.Current = Cursors.Default;
 
-                switch (isValidLogin)
+                switch (loginStatus)
                 {
                     case LoginInfo.LoginStatus.SecondFactorAuthentication:
                     case LoginInfo.LoginStatus.OnetimePasswordWasEmailed:
@@ -624,7 +624,7 @@ namespace EvnoVel
                             AIFOManager.HaveNewAddress ? AIFOManager.GetAttribute(UserKey.Address) : txtAddress.Text,
                             txtUserName.Text,
                             txtPassword.Text,
-                            isValidLogin == LoginInfo.LoginStatus.OnetimePasswordWasEmailed))
+                            loginStatus == LoginInfo.LoginStatus.OnetimePasswordWasEmailed))
                         {
                             txtPassword.Focus();
                             return;   // They hit cancel or an error instead of providing the passwords
@@ -689,7 +689,7 @@ namespace EvnoVel
                         break;
 
                     default:
-                        throw new InvalidOperationException("The returned value was not handled: " + isValidLogin);
+                        throw new InvalidOperationException("The returned value was not handled: " + loginStatus);
                 }
             }
             catch (Exception ex)
@@ -821,15 +821,15 @@ namespace EvnoVel
                             // before being saved.
                             _isChangeLoginInfo = true;
                             _logger.BasicLog("Login information has changed. Testing: Username: " + txtUserName.Text + " Password: ******* Address: " + txtAddress.Text);
-                            LoginInfo.LoginStatus isValidLogin = AIFOManager.Checklogin(txtAddress.Text, txtUserName.Text, txtPassword.Text);
-                            if (isValidLogin == LoginInfo.LoginStatus.LoginNotValid)
+                            LoginInfo.LoginStatus loginStatus = AIFOManager.Checklogin(txtAddress.Text, txtUserName.Text, txtPassword.Text);
+                            if (loginStatus == LoginInfo.LoginStatus.LoginNotValid)
                             {
                                 // A failed login for a user in the same domain as the stored one
                                 // is refused at once.
-                                string address = GetAddress(txtUserName.Text.Trim());
-                                string oldAddress = GetAddress(AIFOManager.GetAttribute(UserKey.Username));
+                                string domain = GetDomain(txtUserName.Text.Trim());
+                                string oldDomain = GetDomain(AIFOManager.GetAttribute(UserKey.Username));
 
-                                if (address == oldAddress)
+                                if (domain == oldDomain)
                                 {
                                     Utils.ShowMessage(MessageResource.InvalidLogin, IconType.Icon_Info);
                                     _logger.BasicLog("Login information change is not valid.");
@@ -837,8 +837,8 @@ namespace EvnoVel
                                     return;
                                 }
 
-                                isValidLogin = AIFOManager.Checklogin(txtAddress.Text, txtUserName.Text, txtPassword.Text);
-                                if (isValidLogin == LoginInfo.LoginStatus.LoginNotValid)
+                                loginStatus = AIFOManager.Checklogin(txtAddress.Text, txtUserName.Text, txtPassword.Text);
+                                if (loginStatus == LoginInfo.LoginStatus.LoginNotValid)
                                 {
                                     Utils.ShowMessage(MessageResource.InvalidLogin, IconType.Icon_Info);
                                     _logger.BasicLog("Login information change is not valid.");
@@ -846,12 +846,12 @@ namespace EvnoVel
                                     return;
                                 }
                             }
-                            if (isValidLogin == LoginInfo.LoginStatus.SecondFactorAuthentication ||
-                                isValidLogin == LoginInfo.LoginStatus.OnetimePasswordWasEmailed)
+                            if (loginStatus == LoginInfo.LoginStatus.SecondFactorAuthentication ||
+                                loginStatus == LoginInfo.LoginStatus.OnetimePasswordWasEmailed)
                             {
                                 _logger.BasicLog("Requesting a 2FA token.");
                                 if (!AIFOManager.ShowSecondFactorDialog(txtAddress.Text, txtUserName.Text, txtPassword.Text,
-                                    isValidLogin == LoginInfo.LoginStatus.OnetimePasswordWasEmailed))
+                                    loginStatus == LoginInfo.LoginStatus.OnetimePasswordWasEmailed))
                                 {
                                     txtUserName.Focus();
                                     return;   // They hit cancel or an error instead of providing the passwords
@@ -860,7 +860,7 @@ namespace EvnoVel
 
                             // Error returns before anything is saved, so the stored login stays as
                             // it was.
-                            if (isValidLogin == LoginInfo.LoginStatus.Error)
+                            if (loginStatus == LoginInfo.LoginStatus.Error)
                             {
                                 Utils.ShowMessage(MessageResource.ErrorConnect, IconType.Icon_Info);
                                 _logger.BasicLog("There was an error connecting to Norroro. The original login information has been retained.");
@@ -869,23 +869,23 @@ namespace EvnoVel
 
                             // Any other refusal keeps the stored login too. CheckVersion has
                             // already shown its message for a version that is too old.
-                            if (isValidLogin != LoginInfo.LoginStatus.Ok &&
-                                isValidLogin != LoginInfo.LoginStatus.SecondFactorAuthentication &&
-                                isValidLogin != LoginInfo.LoginStatus.OnetimePasswordWasEmailed)
+                            if (loginStatus != LoginInfo.LoginStatus.Ok &&
+                                loginStatus != LoginInfo.LoginStatus.SecondFactorAuthentication &&
+                                loginStatus != LoginInfo.LoginStatus.OnetimePasswordWasEmailed)
                             {
-                                if (isValidLogin == LoginInfo.LoginStatus.AccountLocked)
+                                if (loginStatus == LoginInfo.LoginStatus.AccountLocked)
                                 {
                                     Utils.ShowMessage(MessageResource.AccountLocked, IconType.Icon_Warning);
                                 }
-                                else if (isValidLogin == LoginInfo.LoginStatus.PasswordChangeRequired)
+                                else if (loginStatus == LoginInfo.LoginStatus.PasswordChangeRequired)
                                 {
                                     Utils.ShowMessage(MessageResource.PasswordChangeRequired, IconType.Icon_Info);
                                 }
-                                else if (isValidLogin != LoginInfo.LoginStatus.DoesNotMeetMinVersion)
+                                else if (loginStatus != LoginInfo.LoginStatus.DoesNotMeetMinVersion)
                                 {
                                     Utils.ShowMessage(MessageResource.InvalidLogin, IconType.Icon_Info);
                                 }
-                                _logger.BasicLog("Login information change is not valid: " + isValidLogin);
+                                _logger.BasicLog("Login information change is not valid: " + loginStatus);
                                 txtUserName.Focus();
                                 return;
                             }
@@ -1061,11 +1061,11 @@ namespace EvnoVel
                 ThisAddIn.GetDataRequestType = Constant.RequestManual;
 
                 //Check user personal settings for getting all contacts
-                bool demoteTotalContacts = AIFOManager.GetBoolAttribute(ConfigKey.ConAcctOwn);
+                bool isOwner = AIFOManager.GetBoolAttribute(ConfigKey.ConAcctOwn);
                 
                 // Uses the stored setting, not chkConAcctOwner, so unsaved changes on the form do
                 // not apply to this rebuild.
-                AIFOManager.ImportContacts(AIFOManager.ContactUrl, true, demoteTotalContacts);
+                AIFOManager.ImportContacts(AIFOManager.ContactUrl, true, isOwner);
                 ThisAddIn.ManualGetItem = false;
             }
             catch (Exception ex)
@@ -1397,7 +1397,7 @@ namespace EvnoVel
             }
         }
 
-        private string GetAddress(string username)
+        private string GetDomain(string username)
         {
             //Identify the index of the "@" symbol in a username.
             int pos = username.IndexOf("@");
@@ -1439,9 +1439,9 @@ namespace EvnoVel
                 return;
             }
 
-            string oldAddress = GetAddress(_oldUserName);
+            string oldDomain = GetDomain(_oldUserName);
 
-            if (oldAddress != GetAddress(AIFOManager.GetAttribute(UserKey.Username)))
+            if (oldDomain != GetDomain(AIFOManager.GetAttribute(UserKey.Username)))
             {
                 Utils.ShowMessage(MessageResource.DomainIsChanged, IconType.Icon_Info);
                 OutlookHelper.ClearOutUserProperies();

@@ -83,10 +83,10 @@ namespace EvnoVel
             
             // Only the "Last-Norroro-User" placeholder is replaced, so the saved XML points its
             // file paths at the given user.
-            var rpl = logInfo.Replace("Last-Norroro-User", username);
+            var userLogConfig = logInfo.Replace("Last-Norroro-User", username);
             
             var reg = new RegistryHelper();
-            reg.Save("LogConfig", rpl);
+            reg.Save("LogConfig", userLogConfig);
         }
 
         public void ErrorLog(Exception ex)

@@ -39,12 +39,12 @@ namespace EvnoVel
 			HttpRequest request = new HttpRequest();
 			// The timer calls KillProcess on this request if it runs past TimeOutInterval; it is
 			// stopped once the call returns.
-			ATTimer timer1 = new ATTimer(AIFOManager.TimeOutInterval, new ATTimer.TimerEventHandler(AIFOManager.KillProcess), request);
+			ATTimer timer = new ATTimer(AIFOManager.TimeOutInterval, new ATTimer.TimerEventHandler(AIFOManager.KillProcess), request);
 			string returnString = string.Empty;
 			returnString = request.Request(urlGetCalItems, string.Empty);
 			logger.ExtendLog("HTTP invoked.");            
             
-			timer1.Stop();
+			timer.Stop();
             
 			return returnString;
 		}
@@ -55,11 +55,11 @@ namespace EvnoVel
 			string postString = Browser.BuildPostString(data);
 
 			HttpRequest request = new HttpRequest();
-			ATTimer timer1 = new ATTimer(AIFOManager.TimeOutInterval, new ATTimer.TimerEventHandler(AIFOManager.KillProcess), request);
+			ATTimer timer = new ATTimer(AIFOManager.TimeOutInterval, new ATTimer.TimerEventHandler(AIFOManager.KillProcess), request);
 			string responseString = request.Request(loginUrl, postString);
 			logger.ExtendLog("HTTP invoked. Return string: " + responseString);
 
-			timer1.Stop();
+			timer.Stop();
 
 			return new Response(responseString, request.StatusCode, request.ErrorCode);
 		}
@@ -69,11 +69,11 @@ namespace EvnoVel
 			logger.ExtendLog("About to check if IsSessionActive: " + address);            
             
 			HttpRequest request = new HttpRequest();
-			ATTimer timer1 = new ATTimer(AIFOManager.TimeOutInterval, new ATTimer.TimerEventHandler(AIFOManager.KillProcess), request);
+			ATTimer timer = new ATTimer(AIFOManager.TimeOutInterval, new ATTimer.TimerEventHandler(AIFOManager.KillProcess), request);
 			bool returnBool = request.IsSessionActive(address);
 			logger.ExtendLog("IsSessionActive invoked. Return : " + returnBool.ToString());            
             
-			timer1.Stop();            
+			timer.Stop();            
             
 			return returnBool;
 		}
@@ -83,7 +83,7 @@ namespace EvnoVel
 			logger.ExtendLog("About to InvalidateSession: " + url);
 
 			HttpRequest request = new HttpRequest();			
-			ATTimer timer1 = new ATTimer(AIFOManager.TimeOutInterval, new ATTimer.TimerEventHandler(AIFOManager.KillProcess), request);
+			ATTimer timer = new ATTimer(AIFOManager.TimeOutInterval, new ATTimer.TimerEventHandler(AIFOManager.KillProcess), request);
 			string responseString = request.Request(url, string.Empty);
 
 			string logString = "InvalidateSession Invoked. ";
@@ -95,13 +95,13 @@ namespace EvnoVel
 			}
 			logger.ExtendLog(logString);            
             
-			timer1.Stop();            
+			timer.Stop();            
 		}
 
 		public void Navigate(Menu menu, OlMail mail)
 		{
 			string url = AIFOManager.GetURL(Constant.PreLoginUrlStr);
-			string _childURL = null;
+			string childUrl = null;
 
 			// Nothing opens when the session is not active.
 			if (AIFOManager.IsSessionActive(url) == false)
@@ -115,7 +115,7 @@ namespace EvnoVel
 			{
 				if (menu.GetAttribute("DisplayType").Equals("0"))
 				{
-					_childURL = AIFOManager.GetURL(menu.GetAttribute("ConnectUrl"));
+					childUrl = AIFOManager.GetURL(menu.GetAttribute("ConnectUrl"));
 					if (!string.IsNullOrEmpty(menu.GetAttribute("DataSource")) && menu.GetAttribute("DataSource") == "Mail")
 					{
 						postData = new Hashtable();
@@ -165,16 +165,16 @@ namespace EvnoVel
 								{
 									url = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), url);
 								}
-								Browser.Navigate(url, _childURL, postData, willBeUploaded);
+								Browser.Navigate(url, childUrl, postData, willBeUploaded);
 								return;
 							}
 							postData.Add("username", AIFOManager.GetAttribute(UserKey.Username));
 							postData.Add("password", AIFOManager.GetAttribute(UserKey.Password));
 							if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
 							{
-								_childURL = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), _childURL);
+								childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), childUrl);
 							}
-							Browser.Navigate(url, _childURL, postData, willBeUploaded);
+							Browser.Navigate(url, childUrl, postData, willBeUploaded);
 							
 							return;
 						}
@@ -183,7 +183,7 @@ namespace EvnoVel
 							//this is used to handle the payload directly (not in drafts).
                             if (menu.GetAttribute("Name") == "AddTicketFromEmail")
                             {
-                                _childURL = AIFOManager.GetURL(Constant.AddTicket); 
+                                childUrl = AIFOManager.GetURL(Constant.AddTicket); 
                             }
 
 							Browser = this.SetupBrower(menu);
@@ -195,16 +195,16 @@ namespace EvnoVel
 								{
 									url = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), url);
 								}
-								Browser.NavigateGet(url,_childURL);
+								Browser.NavigateGet(url,childUrl);
 								return;
 							}
 							postData.Add("username", AIFOManager.GetAttribute(UserKey.Username));
 							postData.Add("password", AIFOManager.GetAttribute(UserKey.Password));
 							if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
 							{
-								_childURL = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), _childURL);
+								childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), childUrl);
 							}
-							Browser.Navigate(url, _childURL, postData);
+							Browser.Navigate(url, childUrl, postData);
 							return;
 						}
 					}
@@ -220,31 +220,31 @@ namespace EvnoVel
 							{
 								url = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), url);
 							}
-							Browser.NavigateGet(url, _childURL);
+							Browser.NavigateGet(url, childUrl);
 							return;
 						}
 						postData.Add("username", AIFOManager.GetAttribute(UserKey.Username));
 						postData.Add("password", AIFOManager.GetAttribute(UserKey.Password));
 						if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
 						{
-							_childURL = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), _childURL);
+							childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), childUrl);
 						}
-						Browser.Navigate(url, _childURL, postData);
+						Browser.Navigate(url, childUrl, postData);
 						return;
 					}
 				}
 				else if (menu.GetAttribute("DisplayType").Equals("Home"))
 				{
-					_childURL = AIFOManager.GetURL(menu.GetAttribute("ConnectUrl"));
+					childUrl = AIFOManager.GetURL(menu.GetAttribute("ConnectUrl"));
 					if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
 					{
-						_childURL = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), _childURL);
+						childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), childUrl);
 					}
 					// Home pages always use the system request type and receive the credentials
 					// directly instead of post data.
 					url = Utils.AppendRequestTypeInURL(Constant.RequestSystem, url);
 					Browser = this.SetupBrower(menu);
-					Browser.NorroroHome(url, _childURL, AIFOManager.GetAttribute(UserKey.Username), AIFOManager.GetAttribute(UserKey.Password));
+					Browser.NorroroHome(url, childUrl, AIFOManager.GetAttribute(UserKey.Username), AIFOManager.GetAttribute(UserKey.Password));
 				}
 			}
 		}
@@ -282,7 +282,7 @@ namespace EvnoVel
 
 		public void NavigateToSingleSignon(string address, string username)
 		{
-			string domain = GetAddress(username);
+			string domain = GetDomain(username);
 			// The returnUrl points at the cookies page; CheckSingleSignonComplete watches for that
 			// URL to detect success.
 			string url = AIFOManager.GetAttribute(ConfigKey.UseSSL) +
@@ -301,7 +301,7 @@ namespace EvnoVel
 			logger.ExtendLog("Starting Timer for Single Sign On");
 			// Polls every 2000 ms; the sign-on address is carried on the timer so the success
 			// handler can build cookie and init URLs for it.
-			ATTimer timer1 = new ATTimer(2000, new ATTimer.TimerEventHandler(CheckSingleSignonComplete), null, address);
+			ATTimer timer = new ATTimer(2000, new ATTimer.TimerEventHandler(CheckSingleSignonComplete), null, address);
 		}
 
 		public void NavigateSendCalendar(string inUrl, Hashtable inPostData, string requestType, string xml)
@@ -419,17 +419,17 @@ namespace EvnoVel
 			{
 				HttpRequest httpRequest = new HttpRequest();
 
-				string address2 = string.Empty;
+				string address = string.Empty;
 				if (!string.IsNullOrEmpty(timer.Address))
 				{
-					address2 = timer.Address;
+					address = timer.Address;
 				}
 				else
 				{
-					address2 = AIFOManager.GetAttribute(UserKey.Address);
+					address = AIFOManager.GetAttribute(UserKey.Address);
 				}
-				LoginInfo success = httpRequest.InitializeMicrosoftOutlookExtension(AIFOManager.GetAttribute(ConfigKey.UseSSL) + address2 + Constant.InitializeMicrosoftOutlookExtensionUrl);
-				AIFOManager.SetUserInfo(success);
+				LoginInfo loginInfo = httpRequest.InitializeMicrosoftOutlookExtension(AIFOManager.GetAttribute(ConfigKey.UseSSL) + address + Constant.InitializeMicrosoftOutlookExtensionUrl);
+				AIFOManager.SetUserInfo(loginInfo);
 
 				CloseSingleSignOnBrowser();
 
@@ -1027,7 +1027,7 @@ namespace EvnoVel
 			return uploadSucceeded;
 		}
 
-		private string GetAddress(string username)
+		private string GetDomain(string username)
 		{
 			int ixSeparator = username.IndexOf("@");
 			// Zero is treated like not found: "@domain" has no user part and gives an empty

@@ -39,12 +39,12 @@ namespace EvnoVel.Browsers
         /// Becomes true once the login page reports a valid login during a send, so later
         /// completions on the pre-login page do not post the send data twice.
         /// </summary>
-        private bool step1 = false;
+        private bool sendDataPosted = false;
         /// <summary>
         /// Post data for the contact-note page, which receives the failed and multi-result
         /// addresses.
         /// </summary>
-        private Hashtable postData1 = null;
+        private Hashtable contactNotePostData = null;
         private string contactNoteUrl;
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace EvnoVel.Browsers
             connectUrl = sendToNorroroUrl;
             postData = sendToNorroroPostData;
             contactNoteUrl = addContactNoteUrl;
-            postData1 = addContactNotePostData;
+            contactNotePostData = addContactNotePostData;
         }
 
         private SHDocVw.InternetExplorer InternetExplorerBrowser { get; set; } 
@@ -607,13 +607,13 @@ namespace EvnoVel.Browsers
             // note, leave the window open.
             if (Url.IndexOf(Constant.PreLoginUrlStr) > 0)
             {
-                if (!step1)
+                if (!sendDataPosted)
                 {
                    var validlogin = GetElementValue("validlogin");
 
                     if (validlogin == "Y")
                     {                        
-                        step1 = true;
+                        sendDataPosted = true;
                         Navigate(connectUrl, postData);
                         // Cleared after posting so the send data is not posted again.
                         postData = null;
@@ -645,10 +645,10 @@ namespace EvnoVel.Browsers
                     {
                         // Adds the Emadd key to the caller's table; a second completion would
                         // throw on the duplicate key.
-                        postData1.Add("Emadd", failedEmails);
+                        contactNotePostData.Add("Emadd", failedEmails);
                         Show();
 
-                        Navigate(contactNoteUrl, postData1);
+                        Navigate(contactNoteUrl, contactNotePostData);
                         // Returning skips Quit, so the visible window stays on the contact-note
                         // page.
                         return; //avoid quit at the end of thius method.
@@ -674,7 +674,7 @@ namespace EvnoVel.Browsers
         }
 
         /// <summary>
-        /// Complete 1
+        /// Goes on to the target page once the login page reports a valid login, or quits.
         /// </summary>
         /// <param name="sender">sender</param>
         /// <param name="e">e</param>
