@@ -627,7 +627,7 @@ namespace EvnoVel
             // 格式暂定为 xxx.xxx.xxx.xxxx
             string assemblyVersion = GetAttribute(UserKey.Version);
             string minVersion = GetAttribute(UserKey.minVersion);
-            if (!IsAssmeblyVersionEqualOrGreaterThan(assemblyVersion, minVersion))
+            if (!IsAssemblyVersionEqualOrGreaterThan(assemblyVersion, minVersion))
             {
                 Utils.ShowMessage(MessageResource.NotMeetMinVersion + Environment.NewLine + Environment.NewLine
                                     + "Minimum version: " + minVersion + Environment.NewLine + "Installed version: " + assemblyVersion,
@@ -637,7 +637,7 @@ namespace EvnoVel
             }
 
             string curVersion = GetAttribute(UserKey.curVersion);
-            if (!IsAssmeblyVersionEqualOrGreaterThan(assemblyVersion, curVersion))
+            if (!IsAssemblyVersionEqualOrGreaterThan(assemblyVersion, curVersion))
             {
                 Utils.ShowMessage(MessageResource.NotCurVersion + Environment.NewLine + Environment.NewLine
                                     + "Current version: " + curVersion + Environment.NewLine + "Installed version: " + assemblyVersion,
@@ -648,7 +648,7 @@ namespace EvnoVel
             return true;
         }
 
-        private static bool IsAssmeblyVersionEqualOrGreaterThan(string assemblyVersion, string checkVersion)
+        private static bool IsAssemblyVersionEqualOrGreaterThan(string assemblyVersion, string checkVersion)
         {
             bool result = true;
             if (!string.IsNullOrEmpty(assemblyVersion) && !string.IsNullOrEmpty(checkVersion))

@@ -98,7 +98,7 @@ namespace EvnoVel
             this.maxValue = max;
             // The timer keeps running and fires every 200 ms; it stops itself on the first tick
             // after IsRunning turns false.
-            new ATTimer(200, this.UpdateProgessBar);
+            new ATTimer(200, this.UpdateProgressBar);
         }
 
         public void Stop()
@@ -107,7 +107,7 @@ namespace EvnoVel
             this.IsRunning = false;
         }
 
-        private void UpdateProgessBar(ATTimer timer)
+        private void UpdateProgressBar(ATTimer timer)
         {
             if (!this.IsRunning)
             {

@@ -122,7 +122,7 @@ namespace EvnoVel
             {
                 _logger.ExtendLog("FrmOption_Load.");
                 SetInitFormDisplay();
-                // The login name at form open is kept so ClearOutUserProperies can tell whether
+                // The login name at form open is kept so ClearOutUserProperties can tell whether
                 // the domain changed after a save.
                 _oldUserName = AIFOManager.GetAttribute(UserKey.Username);
 
@@ -447,7 +447,7 @@ namespace EvnoVel
             // passes.
             if ((txtUserName.Text.IndexOf("@") < 0) || (txtUserName.Text.IndexOf(".") < 0))
             {
-                Utils.ShowMessage(MessageResource.UserNameFormate, IconType.Icon_Warning);       //Username is not correct format
+                Utils.ShowMessage(MessageResource.UserNameFormat, IconType.Icon_Warning);       //Username is not correct format
                 return;
             }
 
@@ -739,7 +739,7 @@ namespace EvnoVel
                 {
                     EnableLoginPanel(panelLogin);
                     txtUserName.Focus();
-                    Utils.ShowMessage(MessageResource.UserNameFormate, IconType.Icon_Warning);       //Username is not correct format
+                    Utils.ShowMessage(MessageResource.UserNameFormat, IconType.Icon_Warning);       //Username is not correct format
                     return;
                 }
 
@@ -955,7 +955,7 @@ namespace EvnoVel
         }
 
         /// <summary>
-        /// This must run after the new username is saved, because ClearOutUserProperies compares it
+        /// This must run after the new username is saved, because ClearOutUserProperties compares it
         /// with the name read at load. It leaves the add-in disabled and flagged as needing a
         /// restart.
         /// </summary>
@@ -963,7 +963,7 @@ namespace EvnoVel
         {
             //Clear out all Contact Extended Properties so the new User's Role can be
             //used to filter them fresh in the Outlook Contact List.
-            ClearOutUserProperies();
+            ClearOutUserProperties();
 
             //Prompt user to restart Outlook
             Utils.ShowMessage(MessageResource.RestartOutlook, IconType.Icon_Info);
@@ -1432,7 +1432,7 @@ namespace EvnoVel
             Globals.ThisAddIn.LoadMenu(true, true);
         }
 
-        private void ClearOutUserProperies()
+        private void ClearOutUserProperties()
         {
             if (string.IsNullOrEmpty(_oldUserName))
             {
@@ -1444,7 +1444,7 @@ namespace EvnoVel
             if (oldDomain != GetDomain(AIFOManager.GetAttribute(UserKey.Username)))
             {
                 Utils.ShowMessage(MessageResource.DomainIsChanged, IconType.Icon_Info);
-                OutlookHelper.ClearOutUserProperies();
+                OutlookHelper.ClearOutUserProperties();
             }
         }
         #endregion

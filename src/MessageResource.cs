@@ -52,7 +52,7 @@ namespace EvnoVel
         public static string UploadAttachments = "Upload the attachments to the {0}? They are saved with the {1} once the {2} is saved.{3}";
         public static string UploadAttachmentsForTicketNote = "Upload the attachments to the ticket note? They are saved once the note is saved.{0}";
         public static string UploadFailed = "The attachments could not be uploaded to the {0} {1}.";
-        public static string UserNameFormate = "The username must be an e-mail address.";
+        public static string UserNameFormat = "The username must be an e-mail address.";
         public static string UsingMoeWithOlderZone = "Your Norroro zone does not support this version of MS Outlook Extension.";
         public static string ValidLogin = "Your Norroro login is valid.";
         public static string sendToNorroroFailureMessage = "The mail could not be sent to Norroro.";

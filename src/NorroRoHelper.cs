@@ -156,7 +156,7 @@ namespace EvnoVel
 								}
 							}
 
-							Browser = this.SetupBrower(menu);
+							Browser = this.SetupBrowser(menu);
 							//back compatibility: if web service do not contain PreLogin attribute, consider it as Post method
 							//move Prelogin to web service so that the web service can control the style of prelogin.
 							if (!string.IsNullOrEmpty(menu.GetAttribute("PreLogin")) && menu.GetAttribute("PreLogin").Equals("1"))
@@ -186,7 +186,7 @@ namespace EvnoVel
                                 childUrl = AIFOManager.GetURL(Constant.AddTicket); 
                             }
 
-							Browser = this.SetupBrower(menu);
+							Browser = this.SetupBrowser(menu);
 							//back compatibility: if web service do not contain PreLogin attribute, consider it as Post method
 							//move Prelogin to web service so that the web service can control the style of prelogin.
 							if (!string.IsNullOrEmpty(menu.GetAttribute("PreLogin")) && menu.GetAttribute("PreLogin").Equals("1"))
@@ -210,7 +210,7 @@ namespace EvnoVel
 					}
 					else
 					{
-						Browser = this.SetupBrower(menu);
+						Browser = this.SetupBrowser(menu);
 						postData = new Hashtable();
 						//back compatibility: if web service do not contain PreLogin attribute, consider it as Post method
 						//move Prelogin to web service so that the web service can control the style of prelogin.
@@ -243,7 +243,7 @@ namespace EvnoVel
 					// Home pages always use the system request type and receive the credentials
 					// directly instead of post data.
 					url = Utils.AppendRequestTypeInURL(Constant.RequestSystem, url);
-					Browser = this.SetupBrower(menu);
+					Browser = this.SetupBrowser(menu);
 					Browser.NorroroHome(url, childUrl, AIFOManager.GetAttribute(UserKey.Username), AIFOManager.GetAttribute(UserKey.Password));
 				}
 			}
@@ -894,7 +894,7 @@ namespace EvnoVel
 			Browser.Quit();
 		}
 
-		private Browser SetupBrower(Menu menu)
+		private Browser SetupBrowser(Menu menu)
 		{
 			Browser browser = BrowserFactory.GetDefaultBrowser();
 			// The height attribute is read by the name "DispalyHeight" as written; int.Parse

@@ -299,7 +299,7 @@ namespace EvnoVel
         /// Takes the Norroro properties off every contact (the Norroro address changed, so the
         /// ids no longer hold).
         /// </summary>
-        public static void ClearOutUserProperies()
+        public static void ClearOutUserProperties()
         {
             Outlook.MAPIFolder folder = GetFolder(Outlook.OlDefaultFolders.olFolderContacts);
             foreach (object item in folder.Items)

@@ -76,7 +76,7 @@ namespace EvnoVel.Tests
                     Ui.Press(form, "ButtonContinue_Click");
                 }
 
-                Assert.Equal(new[] { "FrmOption", MessageResource.LoginParamBlank, MessageResource.UserNameFormate }, dialogs.Shown);
+                Assert.Equal(new[] { "FrmOption", MessageResource.LoginParamBlank, MessageResource.UserNameFormat }, dialogs.Shown);
                 Assert.True(Ui.Get<Panel>(form, "panelPassword").Visible);
             }
         }

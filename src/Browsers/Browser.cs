@@ -42,7 +42,7 @@ namespace EvnoVel.Browsers
         private bool _isFireOffAndForget;
 
         private bool _hasUpload;
-        private bool _isQuiting;
+        private bool _isQuitting;
         /// <summary>
         /// The returned string goes straight into ProcessStartInfo.Arguments, so the url inside it
         /// must already be quoted and escaped.
@@ -51,7 +51,7 @@ namespace EvnoVel.Browsers
 
         protected Browser(string exePath)
         {
-            ExcutablePath = exePath;
+            ExecutablePath = exePath;
             _id = Utils.RandomString(10);
         }
 
@@ -61,7 +61,7 @@ namespace EvnoVel.Browsers
         protected Process Process { get; set; }
         protected bool WindowIsFull { get; private set; }
 
-        protected string ExcutablePath { get; }
+        protected string ExecutablePath { get; }
 
         public virtual void OpenNorroroOnline()
         {
@@ -308,7 +308,7 @@ namespace EvnoVel.Browsers
         {
             // Set first so a polling tick already under way stops checking and does not restart
             // the timer.
-            _isQuiting = true;
+            _isQuitting = true;
 
             if (_checkCloseTimer != null)
             {
@@ -457,9 +457,9 @@ namespace EvnoVel.Browsers
         /// The helper reads the target in rx, rxp or rxg for post or get, rx2 for a full window,
         /// and rxid for this instance.
         /// </summary>
-        private Hashtable CreateRedirectPostdata(string finalDesinationUrl, bool isPost)
+        private Hashtable CreateRedirectPostdata(string finalDestinationUrl, bool isPost)
         {
-            var id = AddIdToUrl(finalDesinationUrl);
+            var id = AddIdToUrl(finalDestinationUrl);
 
             var ret = new Hashtable { { "rx", id } };
 
@@ -526,7 +526,7 @@ namespace EvnoVel.Browsers
                     PostLargeData(fireUrl, postdata);
                 }
 
-                if (string.IsNullOrWhiteSpace(ExcutablePath))
+                if (string.IsNullOrWhiteSpace(ExecutablePath))
                 {
                     // With no executable path the url is passed to the shell, which opens the
                     // system default handler.
@@ -536,7 +536,7 @@ namespace EvnoVel.Browsers
                 {
                     var startInfo = new ProcessStartInfo
                     {
-                        FileName = ExcutablePath,
+                        FileName = ExecutablePath,
                         Arguments = Arguments(fireUrl, null)
                     };
                     // set browser starts the browser window
@@ -699,7 +699,7 @@ namespace EvnoVel.Browsers
             // only when reset is set.
             timer.Stop();
 
-            if (_isQuiting == false)
+            if (_isQuitting == false)
             {
                 //restart handled internally
                 var request = new HttpRequest();
