@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Reflection;
 using System.Threading;
-using Constant = EvnoVel.Constant;
 
 namespace EvnoVel
 {
@@ -216,8 +215,7 @@ namespace EvnoVel
         /// <returns></returns>
         public static bool IsSessionActive(string url)
         {
-            Uri uri = new Uri(url);
-            string address = uri.Host;
+            string address = new Uri(url).Host;
             if (NorroRoHelper.IsSessionActive(address)) return true;
             bool stayLogin = false;
             string userName = AIFOManager.GetAttribute(UserKey.Username);
@@ -226,7 +224,7 @@ namespace EvnoVel
             // SSO users are only checked by username; their stored password is never sent. Both
             // paths go through the single-address attempt and skip the zone-switch retry in
             // GetLoginStatus.
-            status = GetBoolAttribute(UserKey.UsesSSO) ? CheckUserName(address, userName) : AttemptLogin(address, userName, password, EvnoVel.Constant.LoginUrlStr);
+            status = GetBoolAttribute(UserKey.UsesSSO) ? CheckUserName(address, userName) : AttemptLogin(address, userName, password, Constant.LoginUrlStr);
             switch (status)
             {
                 case LoginInfo.LoginStatus.Ok:
@@ -342,15 +340,13 @@ namespace EvnoVel
             // The lambda captures userName, so a zone-switch retry reuses the same user at the new
             // address.
             Func<string, LoginInfo.LoginStatus> delegateFunction = zone => AttemptUsernameCheck(zone, userName, Constant.CheckUserNameUrlStr);
-            LoginInfo.LoginStatus loginStatus = GetLoginStatus(address, delegateFunction);
-            return loginStatus;
+            return GetLoginStatus(address, delegateFunction);
         }
 
         public static LoginInfo.LoginStatus Checklogin(string address, string userName, string password)
         {
             Func<string, LoginInfo.LoginStatus> delegateFunction = zone => AttemptLogin(zone, userName, password, Constant.LoginUrlStr);
-            LoginInfo.LoginStatus loginStatus = GetLoginStatus(address, delegateFunction);
-            return loginStatus;
+            return GetLoginStatus(address, delegateFunction);
         }
 
         /// <summary>
@@ -973,8 +969,7 @@ namespace EvnoVel
                 else if (xmlCalendarItems.StartsWith("<AIFODATA>", StringComparison.InvariantCultureIgnoreCase)) //  Handle results
                 {
                     //Save checking time
-                    string lastCheck = DateTime.Now.ToString("s");
-                    AIFOManager.SetAttribute(ConfigKey.CalLastImportDate, lastCheck);
+                    AIFOManager.SetAttribute(ConfigKey.CalLastImportDate, DateTime.Now.ToString("s"));
                     AIFOManager.SaveRegister(false, true);
                     Utils.SetNextApptImportDate();
                     OutlookHelper.SaveCalendarItems(startDate, endDate, xmlCalendarItems);
@@ -1132,9 +1127,7 @@ namespace EvnoVel
         /// </summary>
         public void GetUrlOfGetItemFromNorroro()
         {
-            string configStr = Utils.GetConfigSection("MS_Outlook_Extension");
-
-            XmlDomHelper helper = new XmlDomHelper(configStr);
+            XmlDomHelper helper = new XmlDomHelper(Utils.GetConfigSection("MS_Outlook_Extension"));
             DomNode generalAppSettings = helper.ReadNode<DomNode>("/MS_Outlook_Extension/GeneralAppSettings");
             if (generalAppSettings != null && generalAppSettings.GetAttributes().Count > 0)
             {
@@ -1158,42 +1151,42 @@ namespace EvnoVel
                     {
                         // MenuLinkTable is keyed by the menu's ConnectUrl value. An unknown key
                         // gives null, and calling ToString on it throws.
-                        ContactUrl = EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString();
+                        ContactUrl = Constant.MenuLinkTable[current.GetAttribute("ConnectUrl")].ToString();
                     }
 
                     if (current.GetAttribute("Name").Equals("AddAppointmentToAT", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(current.GetAttribute("ConnectUrl")))
                     {
-                        AddAppUrl = Utils.TrimUrl(EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString());
+                        AddAppUrl = Utils.TrimUrl(Constant.MenuLinkTable[current.GetAttribute("ConnectUrl")].ToString());
                     }
 
                     if (current.GetAttribute("Name").Equals("AddToDoToAT", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(current.GetAttribute("ConnectUrl")))
                     {
-                        AddTodoUrl = Utils.TrimUrl(EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString());
+                        AddTodoUrl = Utils.TrimUrl(Constant.MenuLinkTable[current.GetAttribute("ConnectUrl")].ToString());
                     }
 
                     if (current.GetAttribute("Name").Equals("AddContactToAT", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(current.GetAttribute("ConnectUrl")))
                     {
-                        AddContactUrl = Utils.TrimUrl(EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString());
+                        AddContactUrl = Utils.TrimUrl(Constant.MenuLinkTable[current.GetAttribute("ConnectUrl")].ToString());
                     }
 
                     if (current.GetAttribute("Name").Equals("AddContactNoteToAT", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(current.GetAttribute("ConnectUrl")))
                     {
-                        AddContactNoteUrl = Utils.TrimUrl(EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString());
+                        AddContactNoteUrl = Utils.TrimUrl(Constant.MenuLinkTable[current.GetAttribute("ConnectUrl")].ToString());
                     }
 
                     if (current.GetAttribute("Name").Equals("AddContactNoteFromEmail", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(current.GetAttribute("ConnectUrl")))
                     {
-                        AddContactNoteFromEmailUrl = Utils.TrimUrl(EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString());
+                        AddContactNoteFromEmailUrl = Utils.TrimUrl(Constant.MenuLinkTable[current.GetAttribute("ConnectUrl")].ToString());
                     }
 
                     if (current.GetAttribute("Name").Equals("AddServiceCallToAT", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(current.GetAttribute("ConnectUrl")))
                     {
-                        AddSerUrl = Utils.TrimUrl(EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString());
+                        AddSerUrl = Utils.TrimUrl(Constant.MenuLinkTable[current.GetAttribute("ConnectUrl")].ToString());
                     }
 
                     if (current.GetAttribute("Name").Equals("GetCalendar", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(current.GetAttribute("ConnectUrl")))
                     {
-                        string calendarUrl = EvnoVel.Constant.MenuLinkTable[current.GetAttribute("ConnectUrl").ToString()].ToString();
+                        string calendarUrl = Constant.MenuLinkTable[current.GetAttribute("ConnectUrl")].ToString();
 
                         // Calendar items and action types are fetched from the same URL.
                         CalendarItemUrl = calendarUrl;
@@ -1252,7 +1245,6 @@ namespace EvnoVel
                 return;
             }
 
-            AIFOManager.GetAttribute(ConfigKey.CalToDoActionType);
             string xmlSendCalendarItems = OutlookHelper.GetSelectedCalendarItems();
 
             if (xmlSendCalendarItems.Length == 0)
@@ -1387,7 +1379,7 @@ namespace EvnoVel
 
                     // Marks the request as system-initiated, so the server can tell it apart from
                     // a manual get.
-                    ThisAddIn.GetDataRequestType = EvnoVel.Constant.RequestSystem;
+                    ThisAddIn.GetDataRequestType = Constant.RequestSystem;
                     ImportCalendarItems(CalendarItemUrl, startDate, endDate);
                 }
                 else if (!IsItemProcess && IsSyncCalendarItem)
@@ -1396,7 +1388,7 @@ namespace EvnoVel
                     DateTime startDate = Utils.GetCalendarImportStartDate(nowDate);
                     DateTime endDate = Utils.GetCalendarImportEndDate(nowDate);
 
-                    ThisAddIn.GetDataRequestType = EvnoVel.Constant.RequestSystem;
+                    ThisAddIn.GetDataRequestType = Constant.RequestSystem;
                     ImportCalendarItems(CalendarItemUrl, startDate, endDate); // calendar import
                     IsSyncCalendarItem = false;
                 }

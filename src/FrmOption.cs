@@ -257,7 +257,7 @@ namespace EvnoVel
             {
                 cboCalendarItemType.Enabled = true;
                 // Index 1 is "To-Do"; other item types keep the action type disabled.
-                cboCalendarItemActionType.Enabled = (cboCalendarItemType.SelectedIndex == 1) ? true : false;
+                cboCalendarItemActionType.Enabled = cboCalendarItemType.SelectedIndex == 1;
                 if (cboCalendarItemType.SelectedIndex == 1)
                 {
                     lblActionType.ForeColor = SystemColors.ControlText;

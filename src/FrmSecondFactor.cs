@@ -75,7 +75,7 @@ namespace EvnoVel
                 case LoginInfo.LoginStatus.AccountLocked:
                 case LoginInfo.LoginStatus.PasswordChangeRequired:
                     // Another code cannot help here, so the dialog gives up.
-                    _logger.BasicLog("Second factor refused: " + status.ToString());
+                    _logger.BasicLog("Second factor refused: " + status);
                     DialogResult = DialogResult.Cancel;
                     Close();
                     break;

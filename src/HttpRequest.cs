@@ -444,8 +444,7 @@ namespace EvnoVel
                 fs = null;
 
                 //// add footer for form data
-                var sFileformdataTemplate = "\r\n--" + Boundary + "--\r\n";
-                var footer = encoder.GetBytes(sFileformdataTemplate);
+                var footer = encoder.GetBytes("\r\n--" + Boundary + "--\r\n");
 
                 //// combine the header, file and footer
                 var postedData = new byte[header.Length + fileContent.Length + footer.Length];

@@ -47,8 +47,7 @@ namespace EvnoVel
                         logFile = Constant.InitLogFile;
                     }
                     //// replace the last one with user name. Then re-save the configuration with new parameters.
-                    string newLogfile = logFile.Replace(lastUser, userName);
-                    reg.Save("LogFile", newLogfile);
+                    reg.Save("LogFile", logFile.Replace(lastUser, userName));
                     reg.Save("LastUser", userName);
                 }
 

@@ -40,8 +40,7 @@ namespace EvnoVel
 			// The timer calls KillProcess on this request if it runs past TimeOutInterval; it is
 			// stopped once the call returns.
 			ATTimer timer = new ATTimer(AIFOManager.TimeOutInterval, new ATTimer.TimerEventHandler(AIFOManager.KillProcess), request);
-			string returnString = string.Empty;
-			returnString = request.Request(urlGetCalItems, string.Empty);
+			string returnString = request.Request(urlGetCalItems, string.Empty);
 			logger.ExtendLog("HTTP invoked.");            
             
 			timer.Stop();
@@ -161,18 +160,18 @@ namespace EvnoVel
 							//move Prelogin to web service so that the web service can control the style of prelogin.
 							if (!string.IsNullOrEmpty(menu.GetAttribute("PreLogin")) && menu.GetAttribute("PreLogin").Equals("1"))
 							{
-								if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
+								if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").Length > 0)
 								{
-									url = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), url);
+									url = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType"), url);
 								}
 								Browser.Navigate(url, childUrl, postData, willBeUploaded);
 								return;
 							}
 							postData.Add("username", AIFOManager.GetAttribute(UserKey.Username));
 							postData.Add("password", AIFOManager.GetAttribute(UserKey.Password));
-							if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
+							if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").Length > 0)
 							{
-								childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), childUrl);
+								childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType"), childUrl);
 							}
 							Browser.Navigate(url, childUrl, postData, willBeUploaded);
 							
@@ -191,18 +190,18 @@ namespace EvnoVel
 							//move Prelogin to web service so that the web service can control the style of prelogin.
 							if (!string.IsNullOrEmpty(menu.GetAttribute("PreLogin")) && menu.GetAttribute("PreLogin").Equals("1"))
 							{
-								if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
+								if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").Length > 0)
 								{
-									url = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), url);
+									url = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType"), url);
 								}
 								Browser.NavigateGet(url,childUrl);
 								return;
 							}
 							postData.Add("username", AIFOManager.GetAttribute(UserKey.Username));
 							postData.Add("password", AIFOManager.GetAttribute(UserKey.Password));
-							if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
+							if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").Length > 0)
 							{
-								childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), childUrl);
+								childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType"), childUrl);
 							}
 							Browser.Navigate(url, childUrl, postData);
 							return;
@@ -216,18 +215,18 @@ namespace EvnoVel
 						//move Prelogin to web service so that the web service can control the style of prelogin.
 						if (!string.IsNullOrEmpty(menu.GetAttribute("PreLogin")) && menu.GetAttribute("PreLogin").Equals("1"))
 						{
-							if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
+							if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").Length > 0)
 							{
-								url = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), url);
+								url = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType"), url);
 							}
 							Browser.NavigateGet(url, childUrl);
 							return;
 						}
 						postData.Add("username", AIFOManager.GetAttribute(UserKey.Username));
 						postData.Add("password", AIFOManager.GetAttribute(UserKey.Password));
-						if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
+						if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").Length > 0)
 						{
-							childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), childUrl);
+							childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType"), childUrl);
 						}
 						Browser.Navigate(url, childUrl, postData);
 						return;
@@ -236,9 +235,9 @@ namespace EvnoVel
 				else if (menu.GetAttribute("DisplayType").Equals("Home"))
 				{
 					childUrl = AIFOManager.GetURL(menu.GetAttribute("ConnectUrl"));
-					if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").ToString().Length > 0)
+					if (!string.IsNullOrEmpty(menu.GetAttribute("RequestType")) && menu.GetAttribute("RequestType").Length > 0)
 					{
-						childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType").ToString(), childUrl);
+						childUrl = Utils.AppendRequestTypeInURL(menu.GetAttribute("RequestType"), childUrl);
 					}
 					// Home pages always use the system request type and receive the credentials
 					// directly instead of post data.
@@ -774,8 +773,7 @@ namespace EvnoVel
 								// The quoted value is Base64 text decoded as UTF-8; a malformed
 								// value throws FormatException out of this method.
 								byte[] tempArray = Convert.FromBase64String(itemInformation);
-								Encoding latinEncoding = Encoding.UTF8;
-								itemInformation = latinEncoding.GetString(tempArray);
+								itemInformation = Encoding.UTF8.GetString(tempArray);
 							}
 							logger.ExtendLog("GetParentObjectId() function : title= " + itemInformation);
 

@@ -487,8 +487,7 @@ namespace EvnoVel
         /// </summary>
         private static string GetValue(DomNode node, string key, string current)
         {
-            string value = node.GetAttribute(key);
-            return value ?? current;
+            return node.GetAttribute(key) ?? current;
         }
 
         private static DateTime ParseDate(string value)

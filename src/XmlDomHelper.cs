@@ -362,11 +362,10 @@ namespace EvnoVel
         private string StripInvalidXMLCharacters(string xml)
         {
             StringBuilder strippedXML = new StringBuilder(xml.Length);
-            string checkXml = xml;
             
-            for(int i = 0; i < checkXml.Length; i++)
+            for(int i = 0; i < xml.Length; i++)
             {
-                char c = checkXml[i];
+                char c = xml[i];
 
                 int intUTF = (int)c;
 
@@ -377,7 +376,7 @@ namespace EvnoVel
                     (intUTF == 0xD) ||
                     ((intUTF >= 0x20) && (intUTF <= 0xD7FF)) ||
                     ((intUTF >= 0xE000) && (intUTF <= 0xFFFD)) ||
-                    char.IsSurrogatePair(checkXml, i) || ((i > 0) && char.IsSurrogatePair(checkXml, i - 1)))
+                    char.IsSurrogatePair(xml, i) || ((i > 0) && char.IsSurrogatePair(xml, i - 1)))
                     strippedXML.Append(c);
                 else
                     logger.ExtendLog(string.Format("Removes an illegal XML character from XML string:{0} \n ", c));

@@ -628,10 +628,10 @@ namespace EvnoVel.Browsers
                 var uri = new Uri(url);
                 var cookies = cookieContainer.GetCookies(uri);
 
-                foreach (var i in cookies)
+                foreach (Cookie cookie in cookies)
                 {
                     //If a cookie named NorroroAspSessionState is found then there is a current Norroro session so break.
-                    if (((Cookie)i).Name.Equals("NorroroAspSessionState", StringComparison.OrdinalIgnoreCase))
+                    if (cookie.Name.Equals("NorroroAspSessionState", StringComparison.OrdinalIgnoreCase))
                     {
                         ret = true;
                         break;

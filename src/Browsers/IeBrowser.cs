@@ -156,8 +156,7 @@ namespace EvnoVel.Browsers
         {
             // The logged form masks the password only when it follows "&password=" with the stored
             // value.
-            var web = url.ToString();
-            web = web.Replace("&password=" + AIFOManager.GetAttribute(UserKey.Password), "&password=****");
+            var web = url.Replace("&password=" + AIFOManager.GetAttribute(UserKey.Password), "&password=****");
             _logger.ExtendLog("About to call IE with web string:" + web);
 
             object nothing = Type.Missing;
@@ -336,7 +335,7 @@ namespace EvnoVel.Browsers
             // Throws if the current document is not an HTML document, because the cast result is
             // used unchecked.
             mshtml.IHTMLDocument2 doc = (InternetExplorerBrowser.Document) as mshtml.IHTMLDocument2;
-            mshtml.HTMLWindow2 win = (mshtml.HTMLWindow2)doc.parentWindow;
+            mshtml.IHTMLWindow2 win = doc.parentWindow;
             win.execScript(script, "javascript");
         }
 

@@ -45,10 +45,6 @@ namespace mshtml
         object execScript(string code, string language);
     }
 
-    public interface HTMLWindow2 : IHTMLWindow2
-    {
-    }
-
     public interface IHTMLDocument2
     {
         IHTMLElementCollection all { get; }
@@ -56,7 +52,7 @@ namespace mshtml
     }
 
     /// <summary>A loaded page: its inputs and scripts, in document order.</summary>
-    internal class HtmlPage : IHTMLDocument2, IHTMLElementCollection, HTMLWindow2
+    internal class HtmlPage : IHTMLDocument2, IHTMLElementCollection, IHTMLWindow2
     {
         private static readonly Regex Tags = new Regex(
             @"<!--.*?-->|<script\b([^>]*)>(.*?)</script\s*>|<input\b([^>]*)>",
