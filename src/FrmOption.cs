@@ -278,7 +278,6 @@ namespace EvnoVel
 
                 lblDefaultCalendarSettings.ForeColor = SystemColors.ControlText;
                 lblItemType.ForeColor = SystemColors.ControlText;
-                lblActionType.ForeColor = cboCalendarItemActionType.Enabled ? SystemColors.ControlText : SystemColors.ControlDarkDark;
                 lblCalRefresh.ForeColor = SystemColors.ControlText;
                 lblCalRefBack.ForeColor = SystemColors.ControlText;
                 lblCalRefForw.ForeColor = SystemColors.ControlText;
