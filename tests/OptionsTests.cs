@@ -251,23 +251,18 @@ namespace EvnoVel.Tests
         [Fact]
         public void RebuildContactListImportsEveryContactAgain()
         {
-            AddIn.ResetMachine();
-            using (var service = new Service())
-            using (var dialogs = new Dialogs { Answer = DialogResult.Yes })
+            using (var signedIn = new SignedIn(settings: new[] { "ConRefreshLoad", "1" }))
             {
-                AddIn.SaveLogin(Tester, "Secret1!", "ConRefreshLoad", "1");
-                using (var addIn = new AddIn())
-                {
-                    addIn.Start();
-                    Func<Outlook.ContactItem> alice = () => addIn.Items<Outlook.ContactItem>(Outlook.OlDefaultFolders.olFolderContacts).SingleOrDefault(c => AddIn.NorroroId(c) == "101");
-                    alice().Delete();
+                var addIn = signedIn.AddIn;
+                signedIn.Dialogs.Answer = DialogResult.Yes;
+                Func<Outlook.ContactItem> alice = () => addIn.Items<Outlook.ContactItem>(Outlook.OlDefaultFolders.olFolderContacts).SingleOrDefault(c => AddIn.NorroroId(c) == "101");
+                alice().Delete();
 
-                    Ui.Press(Ui.OpenOptions(addIn), "BtnRebuild_Click");
-                    Wait.Until(() => alice() != null && !AIFOManager.IsItemProcess, 20);
+                Ui.Press(Ui.OpenOptions(addIn), "BtnRebuild_Click");
+                Wait.Until(() => alice() != null && !AIFOManager.IsItemProcess, 20);
 
-                    Assert.Equal(new[] { MessageResource.RebuildContactList, MessageResource.GetAllContact }, dialogs.Shown);
-                    Assert.Equal("Adams", alice().LastName);
-                }
+                Assert.Equal(new[] { MessageResource.RebuildContactList, MessageResource.GetAllContact }, signedIn.Dialogs.Shown);
+                Assert.Equal("Adams", alice().LastName);
             }
         }
 

@@ -75,24 +75,17 @@ namespace EvnoVel.Tests
         public void StartWithIntervalRefreshRunsTheCalendarTimer()
         {
             const string lastImport = "2000-01-01T00:00:00";
-            AddIn.ResetMachine();
-            using (var service = new Service())
-            using (var dialogs = new Dialogs())
+            using (var signedIn = new SignedIn(settings: new[] { "CalRefInterval", "1", "CalUpdateInterval", "2", "CalUpdateUnit", "1", "CalLastImportDate", lastImport }))
             {
-                AddIn.SaveLogin("tester@norroro.example", "Secret1!", "CalRefInterval", "1", "CalUpdateInterval", "2", "CalUpdateUnit", "1", "CalLastImportDate", lastImport);
-                using (var addIn = new AddIn())
-                {
-                    addIn.Start();
-                    Assert.Equal(2 * 3600 * 1000, AIFOManager.TimerInterval);
+                Assert.Equal(2 * 3600 * 1000, AIFOManager.TimerInterval);
 
-                    // The next import is long due; let the timer Startup made tick now rather than in two hours.
-                    object timer = CalendarTimer.GetValue(null);
-                    var clock = (System.Timers.Timer)timer.GetType().GetField("myTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(timer);
-                    clock.Interval = 100;
-                    Wait.Until(() => AIFOManager.GetAttribute(ConfigKey.CalLastImportDate) != lastImport && !AIFOManager.IsItemProcess);
+                // The next import is long due; let the timer Startup made tick now rather than in two hours.
+                object timer = CalendarTimer.GetValue(null);
+                var clock = (System.Timers.Timer)timer.GetType().GetField("myTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(timer);
+                clock.Interval = 100;
+                Wait.Until(() => AIFOManager.GetAttribute(ConfigKey.CalLastImportDate) != lastImport && !AIFOManager.IsItemProcess);
 
-                    Assert.Contains(addIn.Items<Outlook.AppointmentItem>(Outlook.OlDefaultFolders.olFolderCalendar), a => AddIn.NorroroId(a) == "201");
-                }
+                Assert.Contains(signedIn.AddIn.Items<Outlook.AppointmentItem>(Outlook.OlDefaultFolders.olFolderCalendar), a => AddIn.NorroroId(a) == "201");
             }
         }
     }
