@@ -192,6 +192,10 @@ namespace OutlookHost
                 Report("Startup", ex);
             }
 
+            // Under Mono, a modal form that disposes itself (Options, shown by Startup) leaves
+            // its owner disabled; Outlook's window is usable again once Startup returns.
+            Enabled = true;
+
             try
             {
                 _ribbon = _addIn.GetRibbonExtensibilityObject();
